@@ -1,0 +1,16 @@
+using System;
+using iTextSharp.text;
+using iTextSharp.text.pdf;
+
+namespace Fly.PDF.BLL
+{
+   public class UnicodeFontFactory : iTextSharp.text.FontFactoryImp
+    {
+        private static readonly string arialFontPath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Fonts) + "\\simsun.ttc" + ",1";
+        public override Font GetFont(string fontname, string encoding, bool embedded, float size, int style, BaseColor color, bool cached)
+        {
+            BaseFont bf = BaseFont.CreateFont(arialFontPath, BaseFont.IDENTITY_H, false);
+            return new Font(bf, size, style, color);
+        }
+    }
+}

@@ -1,0 +1,80 @@
+using System.Collections.Generic;
+using System.Linq;
+using iTextSharp.text.xml.xmp;
+using System.IO;
+using iTextSharp.text.pdf;
+
+namespace iTextSharpSign
+{
+    class MetaData
+    {
+
+        private Dictionary<string, string> info = new Dictionary<string, string>();
+
+        public MetaData()
+        {
+
+        }
+
+        public Dictionary<string, string> Info
+
+        {
+            get { return info; }
+            set { info = value; }
+        }
+
+        public string Author
+        {
+            get { return info["Author"]; }
+            set { info.Add("Author", value); }
+        }
+
+        public string Title
+        {
+            get { return info["Title"]; }
+            set { info.Add("Title", value); }
+        }
+
+        public string Subject
+        {
+            get { return info["Subject"]; }
+            set { info.Add("Subject", value); }
+
+        }
+
+        public string Keywords
+        {
+            get { return info["Keywords"]; }
+            set { info.Add("Keywords", value); }
+
+        }
+
+        public string Producer
+        {
+            get { return info["Producer"]; }
+            set { info.Add("Producer", value); }
+        }
+
+        public string Creator
+        {
+            get { return info["Creator"]; }
+            set { info.Add("Creator", value); }
+        }
+
+
+        public Dictionary<string, string> getMetaData()
+        {
+            return info;
+
+        }
+
+        public byte[] getStreamedMetaData()
+        {
+
+            MemoryStream baos = new MemoryStream();
+            XmpWriter writer = new XmpWriter(baos, info);
+            writer.Close();
+            return baos.ToArray();
+        }
+    }
+}

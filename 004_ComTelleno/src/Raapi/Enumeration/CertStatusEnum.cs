@@ -1,0 +1,15 @@
+namespace Com.Telleno.Raapi.Enumeration
+{
+    /// <summary>
+    /// 证书状态
+    /// </summary>
+    public enum CertStatusEnum
+    {
+        PENDING,
+        PICKUP,
+        REJECT,
+        VALID,
+        REVOKE,
+        OVERDUE
+    }
+}
