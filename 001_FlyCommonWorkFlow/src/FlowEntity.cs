@@ -77,4 +77,46 @@ namespace Fly.Common.WorkFlow
         private List<FlowNodeState> _states = new List<FlowNodeState>();
 
     }
+
+    /// <summary>
+    /// 模版中的一个业务实例
+    /// </summary>
+    internal class FlowInstance
+    {
+        public Guid Uid { get; set; }
+
+        public string Title { get; set; }
+
+        public string ClassId { get; set; }
+
+        public List<FlowNode> Nodes
+        {
+            get { return _nodes; }
+            set { _nodes = value; }
+        }
+        private List<FlowNode> _nodes = new List<FlowNode>();
+    }
+
+    /// <summary>
+    /// 节点的一个状态
+    /// </summary>
+    internal class FlowNodeState
+    {
+        public Guid Uid { get; set; }
+
+        public Guid Pid { get; set; }
+
+        public Guid Rid { get; set; }
+
+        public string Title { get; set; }
+
+        public int StateId { get; set; }
+
+        public List<FlowNodePath> NodePaths
+        {
+            get { return _nodePaths; }
+            set { _nodePaths = value; }
+        }
+        private List<FlowNodePath> _nodePaths = new List<FlowNodePath>();
+    }
 }
