@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Text;
+using Fly.FlyCommon;
 using Fly.Common.Linq;
 using Fly.Common.WorkFlow;
 using Fly.Resource;
@@ -36,5 +38,10 @@ class Program
         ages.Values.Add(new ParameterValue<int> { V = 65, O = OptEnum.LessThan });
         var condition = new PersonCondition { Name = new ParameterValue<string> { V = "An", O = OptEnum.StartWith }, Age = ages };
         Console.WriteLine("Adults whose name starts with An: " + string.Join(", ", people.AsQueryable().BuildCondition(condition).Select(p => p.Name)));
+
+        // 005: DES in its hex form, and text checked by the SQL filter.
+        string secret = DESHelper.Encrypt("leave approved", "12345678", "87654321", Encoding.UTF8);
+        Console.WriteLine("DES: " + secret + " -> " + DESHelper.Decrypt(secret, "12345678", "87654321", Encoding.UTF8));
+        Console.WriteLine("SqlFilter(\"1; delete from t\"): " + StringHelper.SqlFilter("1; delete from t"));
     }
 }
