@@ -59,7 +59,7 @@ namespace iTextSharpSign
                 sap.Location = SigLocation;
                 if (visible) sap.SetVisibleSignature(new iTextSharp.text.Rectangle(100, 100, 250, 150), 1, null);
                 stp.Close();
-                return outStream.GetBuffer();
+                return outStream.ToArray();
             }
         }
 
