@@ -175,9 +175,9 @@ namespace Com.Telleno.Cvm
 					//-以下内容仅用于下载CRL
                     if (m_X509Crl == null || !CertUtils.IsOnValidPeriod(m_X509Crl))
                     {
-                        // With no cached CRL and no URL from a user certificate nothing is
-                        // started; m_CrlUrl is not checked here.
-                        if (m_X509Crl == null && m_UserCrlUrl == null)
+                        // With no URL from the configuration or a user certificate nothing is
+                        // started.
+                        if (m_CrlUrl == null && m_UserCrlUrl == null)
                         {
                             log.Error("(" + m_CaAlias + ")无法从配置文件或用户证书中取得CRL下载地址。");
                         }

@@ -8,7 +8,6 @@ using Com.Telleno.Raapi.Info;
 using Com.Telleno.Raapi.Result;
 using Com.Telleno.Raapi.Exception;
 using Com.Telleno.Raapi.Enumeration;
-using Com.Telleno.Raapi.Implement.process;
 using Com.Telleno.Util;
 
 namespace Com.Telleno.Raapi.Implement

@@ -114,7 +114,7 @@ namespace Com.Telleno.Raapi.Info
                 {
                     accountId = Int32.Parse(value);
                 }
-                catch (Exception)
+                catch (System.Exception)
                 {
                 }
             }
@@ -254,7 +254,7 @@ namespace Com.Telleno.Raapi.Info
                     // If the text cannot be parsed, userId is left unchanged.
                     userId = Int32.Parse(value);
                 }
-                catch (Exception)
+                catch (System.Exception)
                 {
                 }
             }
@@ -638,7 +638,7 @@ namespace Com.Telleno.Raapi.Info
                     // If the text cannot be parsed, the previous id, by default -1, is kept.
                     certRenewalPrevId = Int32.Parse(value);
                 }
-                catch (Exception)
+                catch (System.Exception)
                 {
                 }
             }
@@ -825,7 +825,7 @@ namespace Com.Telleno.Raapi.Info
                     // If the text cannot be parsed, certId keeps its previous value.
                     certId = Int32.Parse(value);
                 }
-                catch (Exception)
+                catch (System.Exception)
                 {
                 }
             }
@@ -845,7 +845,7 @@ namespace Com.Telleno.Raapi.Info
             {
                 this.certRenewalNextId = Int32.Parse(certRenewalNextId);
             }
-            catch (Exception)
+            catch (System.Exception)
             {
             }
         }
