@@ -20,7 +20,8 @@ public class CryptoRoleTests : IClassFixture<CryptoRoleTests.Keys>
     {
         public const string Password = "pfx-pass";
         public readonly string Dir = Pki.TempDir();
-        public readonly Pki Ca = new Pki("CN=Signing CA,O=Telleno Tests");
+        // A name of its own each run, since the trust store files CAs by a hash of their name.
+        public readonly Pki Ca = new Pki("CN=Signing CA " + Guid.NewGuid().ToString("N") + ",O=Telleno Tests");
         public readonly AsymmetricCipherKeyPair UserKeys = Pki.NewKeys();
         public readonly Org.BouncyCastle.X509.X509Certificate User;
         public readonly string Pfx;

@@ -10,6 +10,7 @@ using Org.BouncyCastle.Crypto.Operators;
 using Org.BouncyCastle.Math;
 using Org.BouncyCastle.Pkcs;
 using Org.BouncyCastle.Security;
+using Org.BouncyCastle.X509.Extension;
 using Org.BouncyCastle.X509;
 
 /// <summary>Keys, certificates, CRLs and PFX files made for the tests with BouncyCastle.</summary>
@@ -32,25 +33,38 @@ public class Pki
         return generator.GenerateKeyPair();
     }
 
-    /// <summary>A certificate for keys, signed by issuer's key under issuer's name.</summary>
+    /// <summary>
+    /// A certificate for keys, signed by issuer's key under issuer's name. The account hash goes into
+    /// its extension as raw bytes, the form CertUtils.GetAccountHash reads.
+    /// </summary>
     public static X509Certificate Issue(Pki issuer, string subject, long serial, DateTime notBefore, DateTime notAfter,
         AsymmetricCipherKeyPair keys, bool ca = false, string accountHash = null, string crlUrl = null)
     {
-        var generator = new X509V3CertificateGenerator();
-        generator.SetSerialNumber(BigInteger.ValueOf(serial));
-        generator.SetIssuerDN(new X509Name(issuer == null || issuer.Cert == null ? subject : issuer.Cert.SubjectDN.ToString()));
-        generator.SetSubjectDN(new X509Name(subject));
-        generator.SetNotBefore(notBefore);
-        generator.SetNotAfter(notAfter);
-        generator.SetPublicKey(keys.Public);
-        generator.AddExtension(X509Extensions.BasicConstraints, true, new BasicConstraints(ca));
+        bool self = issuer == null || issuer.Cert == null;
+        var signature = new Asn1SignatureFactory("SHA256WithRSA", self ? keys.Private : issuer.Keys.Private, Random);
+        var tbs = new V3TbsCertificateGenerator();
+        tbs.SetSerialNumber(new DerInteger(serial));
+        tbs.SetIssuer(self ? new X509Name(subject) : issuer.Cert.SubjectDN);
+        tbs.SetSubject(new X509Name(subject));
+        tbs.SetStartDate(new Time(notBefore));
+        tbs.SetEndDate(new Time(notAfter));
+        tbs.SetSubjectPublicKeyInfo(SubjectPublicKeyInfoFactory.CreateSubjectPublicKeyInfo(keys.Public));
+        tbs.SetSignature((AlgorithmIdentifier)signature.AlgorithmDetails);
+        var extensions = new X509ExtensionsGenerator();
+        extensions.AddExtension(X509Extensions.BasicConstraints, true, new BasicConstraints(ca));
         if (accountHash != null)
-            generator.AddExtension("1.2.156.112535.1.2.1", false, Encoding.ASCII.GetBytes(accountHash));
+            extensions.AddExtension(new DerObjectIdentifier("1.2.156.112535.1.2.1"), false, Encoding.ASCII.GetBytes(accountHash));
         if (crlUrl != null)
-            generator.AddExtension(X509Extensions.CrlDistributionPoints, false, new CrlDistPoint(new[] {
+            extensions.AddExtension(X509Extensions.CrlDistributionPoints, false, new CrlDistPoint(new[] {
                 new DistributionPoint(new DistributionPointName(new GeneralNames(new GeneralName(GeneralName.UniformResourceIdentifier, crlUrl))), null, null) }));
-        var signer = issuer == null || issuer.Cert == null ? keys.Private : issuer.Keys.Private;
-        return generator.Generate(new Asn1SignatureFactory("SHA256WithRSA", signer, Random));
+        tbs.SetExtensions(extensions.Generate());
+        TbsCertificateStructure body = tbs.GenerateTbsCertificate();
+        IStreamCalculator calculator = signature.CreateCalculator();
+        byte[] der = body.GetDerEncoded();
+        calculator.Stream.Write(der, 0, der.Length);
+        calculator.Stream.Close();
+        byte[] signed = ((IBlockResult)calculator.GetResult()).Collect();
+        return new X509Certificate(new X509CertificateStructure(body, (AlgorithmIdentifier)signature.AlgorithmDetails, new DerBitString(signed)));
     }
 
     public X509Certificate Issue(string subject, long serial, int validFromDays = -1, int validToDays = 365, string accountHash = null, string crlUrl = null, AsymmetricCipherKeyPair keys = null)
