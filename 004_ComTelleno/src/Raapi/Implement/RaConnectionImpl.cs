@@ -220,8 +220,7 @@ namespace Com.Telleno.Raapi.Implement
                 {
                     /* 一条记录的结束 */
                     out_.Add(nvc);
-                    int totalValue = total.Value;
-                    totalValue = int.Parse(value_);
+                    total.Value = int.Parse(value_);
                 }
                 else if (name.Equals("SQL_RECORDS_COUNT")
                         || name.Equals("SQL_RECORDS_INDEX")
