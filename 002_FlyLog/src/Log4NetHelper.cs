@@ -43,7 +43,7 @@ namespace Fly.Log
             {
                 // An empty folder falls back to the application base directory; trailing
                 // backslashes are trimmed to avoid a doubled separator.
-                fileName = string.Format("{0}\\{1}_{2}.{3}", string.IsNullOrEmpty(fileSetting.FileFolder) ? AppDomain.CurrentDomain.BaseDirectory.TrimEnd('\\') : fileSetting.FileFolder.TrimEnd('\\'), Path.GetFileNameWithoutExtension(fileSetting.FileName), DateTime.Now.ToString("yyyyMMdd"), Path.GetExtension(fileSetting.FileName));
+                fileName = string.Format("{0}\\{1}_{2}{3}", string.IsNullOrEmpty(fileSetting.FileFolder) ? AppDomain.CurrentDomain.BaseDirectory.TrimEnd('\\') : fileSetting.FileFolder.TrimEnd('\\'), Path.GetFileNameWithoutExtension(fileSetting.FileName), DateTime.Now.ToString("yyyyMMdd"), Path.GetExtension(fileSetting.FileName));
             }
             else
             {
@@ -61,7 +61,8 @@ namespace Fly.Log
 
             FileAppender app = new FileAppender(layout, fileName);
 
-            // Each call adds another appender to the root logger.
+            // Each call replaces the root logger's appender, so a line goes to this file alone.
+            LogManager.GetRepository().ResetConfiguration();
             BasicConfigurator.Configure(app);
         }
 

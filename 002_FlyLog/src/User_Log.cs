@@ -321,20 +321,19 @@ namespace Fly.Log
             }
             if (!string.IsNullOrEmpty(functionId))
             {
-                // Filters on the code column, which is the column the function id is matched
-                // against.
-                SqlParameter pFunctionId = new SqlParameter("@code", System.Data.SqlDbType.NVarChar, 50);
+                // The function id is stored in the functionId column.
+                SqlParameter pFunctionId = new SqlParameter("@functionId", System.Data.SqlDbType.NVarChar, 50);
                 pFunctionId.Value = functionId;
                 parameterList.Add(pFunctionId);
-                whereClause += " and code=@code ";
+                whereClause += " and functionId=@functionId ";
             }
             if (!string.IsNullOrEmpty(functionType))
             {
-                // The function type is matched against the functionId column.
-                SqlParameter pFunctionType = new SqlParameter("@functionId", System.Data.SqlDbType.NVarChar, 50);
+                // The function type is stored in the code column, as User_LogDAL writes it.
+                SqlParameter pFunctionType = new SqlParameter("@code", System.Data.SqlDbType.NVarChar, 50);
                 pFunctionType.Value = functionType;
                 parameterList.Add(pFunctionType);
-                whereClause += " and functionId=@functionId ";
+                whereClause += " and code=@code ";
             }
             if (!string.IsNullOrEmpty(objectId))
             {
