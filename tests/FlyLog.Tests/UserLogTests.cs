@@ -68,11 +68,13 @@ public class UserLogTests : IClassFixture<UserLogTests.Database>
     [Fact]
     public void WritesASystemLogLineToTheDatedFile()
     {
-        string marker = Guid.NewGuid().ToString("N");
-        SysLogManager.Log(new Sys_Log { ErrorCode = "E1", ErrorMessage = marker, LogDate = DateTime.Now });
+        string first = Guid.NewGuid().ToString("N"), second = Guid.NewGuid().ToString("N");
+        SysLogManager.Log(new Sys_Log { ErrorCode = "E1", ErrorMessage = first, LogDate = DateTime.Now });
+        SysLogManager.Log(new Sys_Log { ErrorCode = "E2", ErrorMessage = second, LogDate = DateTime.Now });
         string text = LogFile("sys_" + DateTime.Now.ToString("yyyyMMdd") + ".log");
-        Assert.Contains("\"ErrorMessage\":\"" + marker + "\"", text);
-        Assert.DoesNotContain(marker, LogFile("user.log"));
+        Assert.Contains("\"ErrorMessage\":\"" + first + "\"", text);
+        Assert.Single(text.Split('\n'), line => line.Contains(second));
+        Assert.DoesNotContain(first, LogFile("user.log"));
     }
 
     [Fact]
