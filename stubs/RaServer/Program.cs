@@ -276,8 +276,9 @@ public class RaServer
         fields["CA_CERT_BUF"] = Convert.ToBase64String(caCert.GetEncoded());
         fields["CA_CERT_BUF_P7"] = P7(caCert);
         fields["CA_NAME"] = CertUtils.GetCertAlias(caCert);
-        fields["CA_ORGANIZATION"] = CertUtils.GetSubjectNames(caCert).GetItem("O");
-        fields["CA_ORGUNIT"] = CertUtils.GetSubjectNames(caCert).GetItem("OU");
+        var names = CertUtils.GetSubjectNames(caCert);
+        fields["CA_ORGANIZATION"] = names.GetItem("O");
+        fields["CA_ORGUNIT"] = names.GetItem("OU");
         fields["CA_SERIALNUMBER"] = CertUtils.GetICAValidSerialNumber(caCert.SerialNumber.ToString(16));
         fields["CA_NOT_BEFORE"] = DateUtils.GetLongDateString(caCert.NotBefore.ToLocalTime());
         fields["CA_NOT_AFTER"] = DateUtils.GetLongDateString(caCert.NotAfter.ToLocalTime());

@@ -55,12 +55,7 @@ namespace iTextSharp.text.pdf
 
         public Dictionary<string, string> MoreInfo
         {
-            set
-            {
-                var info = new lgpl::System.util.NullValueDictionary<string, string>();
-                foreach (var pair in value) info[pair.Key] = pair.Value;
-                Inner.MoreInfo = info;
-            }
+            set { Inner.MoreInfo = xml.xmp.XmpWriter.ToInfo(value); }
         }
 
         public byte[] XmpMetadata { set { Inner.XmpMetadata = value; } }

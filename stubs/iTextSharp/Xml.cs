@@ -12,9 +12,15 @@ namespace iTextSharp.text.xml.xmp
 
         public XmpWriter(Stream os, Dictionary<string, string> info)
         {
+            inner = new lgpl::iTextSharp.text.xml.xmp.XmpWriter(os, ToInfo(info));
+        }
+
+        /// <summary>The document info entries in the dictionary type LGPLv2.Core takes.</summary>
+        internal static lgpl::System.util.NullValueDictionary<string, string> ToInfo(Dictionary<string, string> info)
+        {
             var values = new lgpl::System.util.NullValueDictionary<string, string>();
             foreach (var pair in info) values[pair.Key] = pair.Value;
-            inner = new lgpl::iTextSharp.text.xml.xmp.XmpWriter(os, values);
+            return values;
         }
 
         public void Close() { inner.Close(); }
