@@ -711,12 +711,10 @@ namespace Fly.Common.WorkFlow
         {
             msg = string.Empty;
             string dicKey = classId + "@" + areaCode;
-            // With an empty classId the first flow whose key ends with areaCode is used. Because
-            // this is a suffix match, an area code that is the end of another one can pick the
-            // wrong flow.
+            // With an empty classId the first flow whose key ends with "@" + areaCode is used.
             if (string.IsNullOrEmpty(classId))
             {
-                dicKey = _nodeList.Keys.Where(o => o.EndsWith(areaCode)).FirstOrDefault();
+                dicKey = _nodeList.Keys.Where(o => o.EndsWith("@" + areaCode)).FirstOrDefault();
             }
             if (dicKey == null || !_nodeList.Keys.Contains(dicKey))
             {

@@ -99,6 +99,14 @@ public class FlowHelperTests
     }
 
     [Fact]
+    public void GroupsByTitleForAnAreaAloneWithoutTakingAnAreaThatEndsWithIt()
+    {
+        string msg;
+        var byTitle = FlowHelper.GetAllStatusFlowCodesByTitle("auditor", "100", "", out msg);
+        Assert.Equal(new[] { "提交待审", "未审核", "审核通过" }, byTitle.Keys.ToArray());
+    }
+
+    [Fact]
     public void ListsBusinessStatusesAndTheRolesProcessingOnes()
     {
         string msg;
