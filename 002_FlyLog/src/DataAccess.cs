@@ -75,8 +75,9 @@ namespace Fly.Log
         /// </summary>
         public static void EndTransaction()
         {
-            // The transaction field is not cleared here, but it is replaced the next time
-            // BeginTransaction runs.
+            // The transaction is cleared too, so a later BeginTransaction that fails to open
+            // does not leave a finished transaction for RollBackTransaction.
+            _dbTransaction = null;
             if (_dbConnection != null)
             {
                 _dbConnection.Close();

@@ -40,9 +40,12 @@ public class SqlServer
         }
     }
 
-    /// <summary>T-SQL that SQLite does not take: nocount, @@IDENTITY and identity columns.</summary>
+    /// <summary>T-SQL that SQLite does not take: nocount, @@IDENTITY and identity columns. Text
+    /// columns of a new table compare without regard to (ASCII) case, as the announced CI
+    /// collation does.</summary>
     public static string Translate(string sql)
     {
+        sql = Regex.Replace(sql, @"(?<=\bcreate\s+table\b[^;]*)\b(nvarchar\s*\(\s*\d+\s*\)|ntext\b)", "$1 collate nocase", RegexOptions.IgnoreCase);
         sql = Regex.Replace(sql, @"set\s+nocount\s+(on|off)\s*;?", "", RegexOptions.IgnoreCase);
         sql = Regex.Replace(sql, @"@@IDENTITY", "last_insert_rowid()", RegexOptions.IgnoreCase);
         return Regex.Replace(sql, @"\bint\s+identity\s*\(\s*\d+\s*,\s*\d+\s*\)", "integer", RegexOptions.IgnoreCase);

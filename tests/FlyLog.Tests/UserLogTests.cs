@@ -133,6 +133,22 @@ public class UserLogTests : IClassFixture<UserLogTests.Database>
     }
 
     [Fact]
+    public void WritesTheFileWhenTheDatabaseGoesDownAfterACommittedLog()
+    {
+        UserLogManager.Log(NewLog("committed"), new { Name = "first" });
+        db.Stop();
+        try
+        {
+            UserLogManager.Log(NewLog("after-commit"), new { Name = "second" });
+        }
+        finally
+        {
+            db.Start();
+        }
+        Assert.Contains("\"ObjectId\":\"after-commit\"", LogFile("user.log"));
+    }
+
+    [Fact]
     public void GetLogSelectsTheRowsOfEachFilter()
     {
         string app = "Q" + Guid.NewGuid().ToString("N").Substring(0, 8);
