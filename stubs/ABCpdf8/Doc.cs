@@ -1,6 +1,7 @@
 // Stand-in for the commercial ABCpdf8 renderer (WebSupergoo.ABCpdf8): the Doc members that PDFBLL calls.
 // It renders no browser page: the HTML given (or fetched from the URL) is laid into a real PDF by
-// stubs/iTextSharp's HTMLWorker, on pages of MediaBox inside the margins that Rect leaves.
+// stubs/iTextSharp's HTMLWorker, on pages of MediaBox inside the margins that Rect leaves (measured
+// from the top of the page when TopDown is set).
 using System;
 using System.Globalization;
 using System.IO;
@@ -14,7 +15,8 @@ using iTextSharp.text.pdf;
 namespace WebSupergoo.ABCpdf8
 {
     /// <summary>
-    /// A rectangle in points, set from "left bottom right top" or, for a page, a size name such as "A4".
+    /// A rectangle in points, set from "left bottom right top" or, for a page, a size name that
+    /// iTextSharp's PageSize knows, such as "A4" or "Letter".
     /// </summary>
     public class XRect
     {
@@ -25,13 +27,14 @@ namespace WebSupergoo.ABCpdf8
             get { return string.Format(CultureInfo.InvariantCulture, "{0} {1} {2} {3}", Left, Bottom, Right, Top); }
             set
             {
-                if (value == "A4")
+                string[] parts = value.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+                if (parts.Length != 4)
                 {
-                    Left = 0; Bottom = 0; Right = 595; Top = 842;
+                    Rectangle page = PageSize.GetRectangle(value);
+                    Left = 0; Bottom = 0; Right = page.Width; Top = page.Height;
                     return;
                 }
-                double[] v = value.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).Select(s => double.Parse(s, CultureInfo.InvariantCulture)).ToArray();
-                if (v.Length != 4) throw new ArgumentException("Not a rectangle: " + value);
+                double[] v = parts.Select(s => double.Parse(s, CultureInfo.InvariantCulture)).ToArray();
                 Left = v[0]; Bottom = v[1]; Right = v[2]; Top = v[3];
             }
         }
@@ -115,7 +118,9 @@ namespace WebSupergoo.ABCpdf8
             using (var output = new MemoryStream())
             {
                 var document = new Document(new Rectangle((float)MediaBox.Left, (float)MediaBox.Bottom, (float)MediaBox.Right, (float)MediaBox.Top));
-                document.SetMargins((float)(Rect.Left - MediaBox.Left), (float)(MediaBox.Right - Rect.Right), (float)(MediaBox.Top - Rect.Top), (float)(Rect.Bottom - MediaBox.Bottom));
+                // With TopDown the Rect's y values count down from the top edge, which swaps the two margins.
+                float above = (float)(MediaBox.Top - Rect.Top), below = (float)(Rect.Bottom - MediaBox.Bottom);
+                document.SetMargins((float)(Rect.Left - MediaBox.Left), (float)(MediaBox.Right - Rect.Right), TopDown ? below : above, TopDown ? above : below);
                 PdfWriter.GetInstance(document, output);
                 document.Open();
                 new HTMLWorker(document).Parse(new StringReader(html.ToString()));

@@ -1,5 +1,6 @@
 // Stand-in for iTextSharp 5's iTextSharp.text types that the parts call; each hands on to iTextSharp.LGPLv2.Core.
 extern alias lgpl;
+using System.Reflection;
 using L = lgpl::iTextSharp.text;
 
 namespace iTextSharp.text
@@ -12,12 +13,24 @@ namespace iTextSharp.text
 
         public Rectangle(float llx, float lly, float urx, float ury) : this(new L.Rectangle(llx, lly, urx, ury)) { }
 
+        public float Width { get { return Inner.Width; } }
+
         public float Height { get { return Inner.Height; } }
     }
 
     public class PageSize
     {
         public static readonly Rectangle A4 = new Rectangle(L.PageSize.A4);
+
+        /// <summary>
+        /// A named size in any case, or "width height". LGPLv2.Core's own lookup upper-cases the name
+        /// and so misses its mixed-case fields such as Letter; those are read here.
+        /// </summary>
+        public static Rectangle GetRectangle(string name)
+        {
+            var field = typeof(L.PageSize).GetField(name.Trim(), BindingFlags.Public | BindingFlags.Static | BindingFlags.IgnoreCase);
+            return new Rectangle(field != null ? (L.Rectangle)field.GetValue(null) : L.PageSize.GetRectangle(name));
+        }
     }
 
     public class Document

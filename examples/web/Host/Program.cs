@@ -25,10 +25,18 @@ public class Program : MarshalByRefObject
                 string contentType;
                 int status;
                 byte[] body = app.Process(context.Request.Url.AbsolutePath.TrimStart('/'), context.Request.Url.Query.TrimStart('?'), out status, out contentType);
-                context.Response.StatusCode = status;
-                context.Response.ContentType = contentType;
-                context.Response.OutputStream.Write(body, 0, body.Length);
-                context.Response.Close();
+                try
+                {
+                    context.Response.StatusCode = status;
+                    context.Response.ContentType = contentType;
+                    context.Response.OutputStream.Write(body, 0, body.Length);
+                    context.Response.Close();
+                }
+                catch (Exception e) when (e is IOException || e is HttpListenerException)
+                {
+                    // The client hung up before its answer was written: that answer is dropped.
+                    context.Response.Abort();
+                }
             });
         }
     }
