@@ -22,10 +22,13 @@ public class CryptoRoleTests : IClassFixture<CryptoRoleTests.Keys>
         public readonly string Dir = Pki.TempDir();
         // A name of its own each run, since the trust store files CAs by a hash of their name.
         public readonly Pki Ca = new Pki("CN=Signing CA " + Guid.NewGuid().ToString("N") + ",O=Telleno Tests");
-        public readonly AsymmetricCipherKeyPair UserKeys = Pki.NewKeys();
+        // A fixed key whose CRT values all encode at full length: Mono 6.8 loads a store
+        // certificate without its key when one of them encodes shorter.
+        public readonly AsymmetricCipherKeyPair UserKeys = Pki.ReadKeys(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "alice.key"));
         public readonly Org.BouncyCastle.X509.X509Certificate User;
         public readonly string Pfx;
         public readonly X509Certificate2 InStore;
+        private string container;
 
         public Keys()
         {
@@ -45,7 +48,7 @@ public class CryptoRoleTests : IClassFixture<CryptoRoleTests.Keys>
             store.Open(System.Security.Cryptography.X509Certificates.OpenFlags.ReadWrite);
             store.Add(cert);
             store.Close();
-            string container = BitConverter.ToString(new Mono.Security.X509.X509Certificate(cert.RawData).Hash).Replace("-", "");
+            container = BitConverter.ToString(new Mono.Security.X509.X509Certificate(cert.RawData).Hash).Replace("-", "");
             using (var rsa = new RSACryptoServiceProvider(new CspParameters { KeyContainerName = container }))
             {
                 rsa.ImportParameters(((RSA)cert.PrivateKey).ExportParameters(true));
@@ -64,6 +67,11 @@ public class CryptoRoleTests : IClassFixture<CryptoRoleTests.Keys>
             store.Open(System.Security.Cryptography.X509Certificates.OpenFlags.ReadWrite);
             store.Remove(InStore);
             store.Close();
+            using (var rsa = new RSACryptoServiceProvider(new CspParameters { KeyContainerName = container }) { PersistKeyInCsp = false })
+                rsa.Clear();
+            var ca = new Mono.Security.X509.X509Certificate(Ca.Cert.GetEncoded());
+            Mono.Security.X509.X509StoreManager.CurrentUser.TrustedRoot.Remove(ca);
+            Mono.Security.X509.X509StoreManager.NewCurrentUser.TrustedRoot.Remove(ca);
             Directory.Delete(Dir, true);
         }
     }
@@ -83,6 +91,9 @@ public class CryptoRoleTests : IClassFixture<CryptoRoleTests.Keys>
         var fromStore = new CertificateImpl();
         fromStore.InitCertWithKey(keys.InStore.Issuer, "03E9");
         Assert.Equal(keys.InStore.Thumbprint, fromStore.X509Cert2.Thumbprint);
+        var fromWholeStore = new CertificateImpl();
+        fromWholeStore.InitCertWithKey(null, "03E9");
+        Assert.Equal(keys.InStore.Thumbprint, fromWholeStore.X509Cert2.Thumbprint);
         Assert.Throws<CryptoException>(() => new CertificateImpl().InitCertWithKey(keys.InStore.Issuer, "0BAD"));
         Assert.Throws<NotSupportException>(() => new CertificateImpl().InitCertWithKey("a.pem", "a.key", new char[0]));
     }
@@ -117,6 +128,10 @@ public class CryptoRoleTests : IClassFixture<CryptoRoleTests.Keys>
         var renew = new RenewInfo("certificate request", signature);
         Assert.Equal(Convert.ToBase64String(keys.User.GetEncoded()), renew.OrigCert);
         Assert.Equal("03E9", renew.OrigCertSerialNumber);
+
+        var fromWholeStore = new SenderDotNet2Impl();
+        fromWholeStore.InitCertWithKey("", "03E9");
+        Assert.Equal(keys.User.GetEncoded(), SVM.VerifySignature("again", fromWholeStore.SignMessage("again")).GetRawCertData());
     }
 
     [Fact]
@@ -136,6 +151,11 @@ public class CryptoRoleTests : IClassFixture<CryptoRoleTests.Keys>
         File.WriteAllBytes(encrypted, envelope);
         recipient.DecryptFile(encrypted, plain);
         Assert.Equal(secret, File.ReadAllBytes(plain));
+
+        var both = new CmsEnvelopedDataGenerator();
+        both.AddKeyTransRecipient(keys.User);
+        both.AddKeyTransRecipient(keys.Ca.Issue("CN=Bob", 1003));
+        Assert.Equal(secret, recipient.DecryptMessage(both.Generate(new CmsProcessableByteArray(secret), CmsEnvelopedGenerator.DesEde3Cbc).GetEncoded()));
 
         var other = new CmsEnvelopedDataGenerator();
         other.AddKeyTransRecipient(keys.Ca.Issue("CN=Mallory", 1002));

@@ -33,6 +33,12 @@ public class Pki
         return generator.GenerateKeyPair();
     }
 
+    public static AsymmetricCipherKeyPair ReadKeys(string pemFile)
+    {
+        using (var reader = File.OpenText(pemFile))
+            return (AsymmetricCipherKeyPair)new Org.BouncyCastle.OpenSsl.PemReader(reader).ReadObject();
+    }
+
     /// <summary>
     /// A certificate for keys, signed by issuer's key under issuer's name. The account hash goes into
     /// its extension as raw bytes, the form CertUtils.GetAccountHash reads.

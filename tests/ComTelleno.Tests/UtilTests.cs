@@ -20,6 +20,7 @@ public class UtilTests
         Assert.Equal(2, names.GetItems("OU").Count);
         Assert.Equal("Acme, Inc", CertUtils.GetSubjectNames(ms).GetItem("O"));
         Assert.Equal("Util CA", CertUtils.GetIssuerNames(ms).GetItem("CN"));
+        Assert.Equal("Util CA", CertUtils.GetIssuerNames(CertUtils.GetX509Crl(Ca.Crl(-1, 5))).GetItem("CN"));
 
         Assert.Equal("http://crl.test/ca.crl", CertUtils.GetCRLDistributionPointURL(ms));
         Assert.Null(CertUtils.GetCRLDistributionPointURL(Ca.Cert));
@@ -30,6 +31,11 @@ public class UtilTests
         Assert.True(CertUtils.IsOnValidPeriod(cert));
         Assert.True(CertUtils.IsOnValidPeriod(ms));
         Assert.False(CertUtils.IsOnValidPeriod(Ca.Issue("CN=Old", 257, -10, -1)));
+        // The tests run at UTC+8 (ComTelleno.runsettings), where .NET's date strings are local.
+        var justIssued = Pki.Issue(Ca, "CN=New", 258, DateTime.UtcNow.AddMinutes(-5), DateTime.UtcNow.AddYears(1), Pki.NewKeys());
+        var expiredLately = Pki.Issue(Ca, "CN=Late", 259, DateTime.UtcNow.AddDays(-10), DateTime.UtcNow.AddHours(-2), Pki.NewKeys());
+        Assert.True(CertUtils.IsOnValidPeriod(CertUtils.GetMsX509Certificate(justIssued)));
+        Assert.False(CertUtils.IsOnValidPeriod(CertUtils.GetMsX509Certificate(expiredLately)));
         Assert.False(CertUtils.IsOnValidPeriod(CertUtils.GetX509Crl(Ca.Crl(-10, -5))));
     }
 

@@ -85,10 +85,12 @@ namespace Com.Telleno.CryptoRole
                 RecipientInformationStore recipients = data.GetRecipientInfos();
                 RecipientInformation recipient = null;
 
-                // Only the last recipient entry is tried, even when the envelope lists several.
+                // The entry whose issuer and serial number match the decryptor's certificate is
+                // used; with none, the last entry is tried and fails as a mismatch.
                 foreach (RecipientInformation temp in recipients.GetRecipients())
                 {
                     recipient = temp;
+                    if (temp.RecipientID.Match(certOfDecryptor)) break;
                 }
                 if (null != recipient)
                     return recipient.GetContent((keyOfDecryptor));

@@ -32,12 +32,13 @@ namespace Com.Telleno.CryptoRole
                 collection = store.Certificates;
             else
                 collection = store.Certificates.Find(X509FindType.FindByIssuerDistinguishedName, issuerDN, true);
-            store.Close();
 
             if (collection.Count == 0)
                 throw new CryptoException("未找到您指定的证书。");
 
             collection = collection.Find(X509FindType.FindBySerialNumber, serialNumber, true);
+            // Closed only after the search: Mono's Close empties the store's own collection.
+            store.Close();
             // The serial number must select exactly one certificate; none or several both throw.
             if (collection.Count != 1)
                 throw new CryptoException("未找到您指定的证书。");

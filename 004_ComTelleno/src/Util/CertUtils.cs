@@ -267,7 +267,7 @@ namespace Com.Telleno.Util
         private static Names ParseDistinguishName(object obj, DistinguishNameEnum dn)
         {
             // .NET name strings join attributes with ", " and BouncyCastle strings with ",", so
-            // the separator changes with the type; a CRL uses ", ".
+            // the separator changes with the type; a CRL's BouncyCastle name uses ",".
             string split = ", ";
             string str = null;
 
@@ -290,6 +290,7 @@ namespace Com.Telleno.Util
             }
             else if (obj is Org.BouncyCastle.X509.X509Crl)
             {
+                split = ",";
                 Org.BouncyCastle.X509.X509Crl crl = (Org.BouncyCastle.X509.X509Crl)obj;
                 str = crl.IssuerDN.ToString();
             }
@@ -424,10 +425,10 @@ namespace Com.Telleno.Util
             if (obj is System.Security.Cryptography.X509Certificates.X509Certificate)
             {
                 System.Security.Cryptography.X509Certificates.X509Certificate cert = (System.Security.Cryptography.X509Certificates.X509Certificate)obj;
-                // .NET returns dates as local-time strings, while the comparison below uses UTC,
-                // so results near the bounds may shift by the local offset.
-                notBefore = DateTime.Parse(cert.GetEffectiveDateString().ToUpperInvariant());
-                notAfter = DateTime.Parse(cert.GetExpirationDateString().ToUpperInvariant());
+                // .NET returns dates as local-time strings; they are turned to UTC, as the
+                // comparison below uses.
+                notBefore = DateTime.Parse(cert.GetEffectiveDateString().ToUpperInvariant()).ToUniversalTime();
+                notAfter = DateTime.Parse(cert.GetExpirationDateString().ToUpperInvariant()).ToUniversalTime();
             }
             else if (obj is Org.BouncyCastle.X509.X509Certificate)
             {
