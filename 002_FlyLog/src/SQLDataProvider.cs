@@ -1,4 +1,5 @@
 using System.Data;
+using System.Data.Common;
 using System.Data.SqlClient;
 
 namespace Fly
@@ -8,7 +9,7 @@ namespace Fly
     /// </summary>
     public class SQLDataProvider
     {
-        private static SqlCommand PrepareCommand(SqlConnection connection, SqlTransaction transaction, CommandType commandType, string commandText, SqlParameter[] commandParameters)
+        private static SqlCommand PrepareCommand(SqlConnection connection, SqlTransaction transaction, CommandType commandType, string commandText, DbParameter[] commandParameters)
         {
             if (connection.State != ConnectionState.Open)
             {
@@ -18,7 +19,7 @@ namespace Fly
             command.CommandType = commandType;
             if (commandParameters != null)
             {
-                foreach (SqlParameter parameter in commandParameters)
+                foreach (DbParameter parameter in commandParameters)
                 {
                     // 空值以DBNull传给数据库
                     if (parameter.Value == null)
@@ -31,7 +32,7 @@ namespace Fly
             return command;
         }
 
-        public static object ExecuteScalar(SqlConnection connection, SqlTransaction transaction, CommandType commandType, string commandText, params SqlParameter[] commandParameters)
+        public static object ExecuteScalar(SqlConnection connection, SqlTransaction transaction, CommandType commandType, string commandText, params DbParameter[] commandParameters)
         {
             using (SqlCommand command = PrepareCommand(connection, transaction, commandType, commandText, commandParameters))
             {
@@ -41,7 +42,7 @@ namespace Fly
             }
         }
 
-        public static int ExecuteNonQuery(SqlConnection connection, SqlTransaction transaction, CommandType commandType, string commandText, params SqlParameter[] commandParameters)
+        public static int ExecuteNonQuery(SqlConnection connection, SqlTransaction transaction, CommandType commandType, string commandText, params DbParameter[] commandParameters)
         {
             using (SqlCommand command = PrepareCommand(connection, transaction, commandType, commandText, commandParameters))
             {
@@ -51,7 +52,7 @@ namespace Fly
             }
         }
 
-        public static DataSet ExecuteDataset(SqlConnection connection, SqlTransaction transaction, CommandType commandType, string commandText, params SqlParameter[] commandParameters)
+        public static DataSet ExecuteDataset(SqlConnection connection, SqlTransaction transaction, CommandType commandType, string commandText, params DbParameter[] commandParameters)
         {
             using (SqlCommand command = PrepareCommand(connection, transaction, commandType, commandText, commandParameters))
             {
@@ -62,7 +63,7 @@ namespace Fly
             }
         }
 
-        public static DataTable ExecuteDataTable(SqlConnection connection, SqlTransaction transaction, CommandType commandType, string commandText, params SqlParameter[] commandParameters)
+        public static DataTable ExecuteDataTable(SqlConnection connection, SqlTransaction transaction, CommandType commandType, string commandText, params DbParameter[] commandParameters)
         {
             return ExecuteDataset(connection, transaction, commandType, commandText, commandParameters).Tables[0];
         }
@@ -70,7 +71,7 @@ namespace Fly
         /// <summary>
         /// 返回从第startRecord条（从0开始）起的最多maxRecord条记录
         /// </summary>
-        public static DataTable ExecuteDataTable(int startRecord, int maxRecord, SqlConnection connection, SqlTransaction transaction, CommandType commandType, string commandText, params SqlParameter[] commandParameters)
+        public static DataTable ExecuteDataTable(int startRecord, int maxRecord, SqlConnection connection, SqlTransaction transaction, CommandType commandType, string commandText, params DbParameter[] commandParameters)
         {
             using (SqlCommand command = PrepareCommand(connection, transaction, commandType, commandText, commandParameters))
             {

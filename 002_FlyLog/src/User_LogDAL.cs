@@ -17,10 +17,13 @@ namespace Fly.Log
 		#region 构造函数
 		SqlConnection connection = null;
 		SqlTransaction transaction = null;
+		// Only a connection made here is closed by Dispose; a caller's stays open for its transaction.
+		bool ownsConnection = false;
 
 		public User_LogDAL(string connectionString)
 		{
 			connection = new SqlConnection(connectionString);
+			ownsConnection = true;
 		}
 
 		public User_LogDAL(SqlConnection connection, SqlTransaction transaction)
@@ -116,7 +119,7 @@ namespace Fly.Log
 				strSql.Append(" where ");
 				strSql.Append(strWhere);
 			}
-			object obj = Fly.SQLDataProvider.ExecuteScalar(this.connection, this.transaction, CommandType.Text, strSql.ToString(), sqlParameters as SqlParameter[]);
+			object obj = Fly.SQLDataProvider.ExecuteScalar(this.connection, this.transaction, CommandType.Text, strSql.ToString(), sqlParameters);
 			int cmdresult;
 			if ((Object.Equals(obj, null)) || (Object.Equals(obj, System.DBNull.Value)))
 			{
@@ -306,7 +309,7 @@ namespace Fly.Log
 			StringBuilder strSql = new StringBuilder();
 			strSql.Append("delete from User_Log ");
 			strSql.Append(" where " + strWhere);
-			int rows = Fly.SQLDataProvider.ExecuteNonQuery(this.connection, this.transaction, CommandType.Text, strSql.ToString(), sqlParameters as SqlParameter[]);
+			int rows = Fly.SQLDataProvider.ExecuteNonQuery(this.connection, this.transaction, CommandType.Text, strSql.ToString(), sqlParameters);
 			if (rows > 0)
 			{
 				return true;
@@ -360,7 +363,7 @@ namespace Fly.Log
 			strSql.Append("  from User_Log ");
 			strSql.Append(" where " + strWhere);
 
-			DataSet ds = Fly.SQLDataProvider.ExecuteDataset(this.connection, this.transaction, CommandType.Text, strSql.ToString(), sqlParameters as SqlParameter[]);
+			DataSet ds = Fly.SQLDataProvider.ExecuteDataset(this.connection, this.transaction, CommandType.Text, strSql.ToString(), sqlParameters);
 			if (ds.Tables[0].Rows.Count == 1)
 			{
 				return FormatModel(ds.Tables[0].Rows[0]);
@@ -412,7 +415,7 @@ namespace Fly.Log
 				strSql.Append(" where " + strWhere);
 			}
 			IList<User_Log> models = new List<User_Log>();
-			DataTable dt = Fly.SQLDataProvider.ExecuteDataTable(this.connection, this.transaction, CommandType.Text, strSql.ToString(), sqlParameters as SqlParameter[]);
+			DataTable dt = Fly.SQLDataProvider.ExecuteDataTable(this.connection, this.transaction, CommandType.Text, strSql.ToString(), sqlParameters);
 			foreach (DataRow dr in dt.Rows)
 			{
 				models.Add(FormatModel(dr));
@@ -436,7 +439,7 @@ namespace Fly.Log
 				strSql.Append(" where " + strWhere);
 			}
 			IList<User_Log> models = new List<User_Log>();
-			DataTable dt = Fly.SQLDataProvider.ExecuteDataTable(startRecord, maxRecord, this.connection, this.transaction, CommandType.Text, strSql.ToString(), sqlParameters as SqlParameter[]);
+			DataTable dt = Fly.SQLDataProvider.ExecuteDataTable(startRecord, maxRecord, this.connection, this.transaction, CommandType.Text, strSql.ToString(), sqlParameters);
 			foreach (DataRow dr in dt.Rows)
 			{
 				models.Add(FormatModel(dr));
@@ -456,7 +459,7 @@ namespace Fly.Log
 			{
 				strSql.Append(" where " + strWhere);
 			}
-			DataTable dt = Fly.SQLDataProvider.ExecuteDataTable(this.connection, this.transaction, CommandType.Text, strSql.ToString(), sqlParameters as SqlParameter[]);
+			DataTable dt = Fly.SQLDataProvider.ExecuteDataTable(this.connection, this.transaction, CommandType.Text, strSql.ToString(), sqlParameters);
 			int resultValue = 0;
 			int.TryParse(dt.Rows[0][0].ToString(), out resultValue);
 			return resultValue;
@@ -477,7 +480,7 @@ namespace Fly.Log
 		{
 			if (!disposed)
 			{
-				if (disposing)
+				if (disposing && ownsConnection)
 				{
 					connection.Close();
 					connection.Dispose();

@@ -15,6 +15,7 @@ namespace Fly.Log
          private SqlConnection connection = null;
          private SqlTransaction transaction = null;
          private bool disposed = false;
+         private bool ownsConnection = false;
 
          /// <summary>
          /// This instance creates and owns its own connection, with no transaction.
@@ -22,11 +23,12 @@ namespace Fly.Log
          public User_Log_DataDAL(string connectionString)
          {
              connection = new SqlConnection(connectionString);
+             ownsConnection = true;
          }
 
         /// <summary>
         /// This constructor shares the caller's connection and transaction so several DAL calls can
-        /// join one transaction. Dispose still closes and disposes this connection.
+        /// join one transaction. Dispose leaves this connection to the caller.
         /// </summary>
         public User_Log_DataDAL(SqlConnection connection, SqlTransaction transaction)
         {
@@ -102,9 +104,7 @@ namespace Fly.Log
                 strSql.Append(strWhere);
             }
 
-            // The array must be created as SqlParameter[]. A DbParameter[] array casts to null
-            // here, even when every item in it is a SqlParameter.
-            object obj = SQLDataProvider.ExecuteScalar(connection, transaction, CommandType.Text, strSql.ToString(), sqlParameters as SqlParameter[]);
+            object obj = SQLDataProvider.ExecuteScalar(connection, transaction, CommandType.Text, strSql.ToString(), sqlParameters);
             if (object.Equals(obj, null) || object.Equals(obj, System.DBNull.Value))
             {
                 return false;
@@ -215,7 +215,7 @@ namespace Fly.Log
 			// The "where" keyword is always added, so strWhere must be non-empty or the statement
 			// will not parse.
 			strSql.Append(" where " + strWhere);
-            int rows = SQLDataProvider.ExecuteNonQuery(connection, transaction, CommandType.Text, strSql.ToString(), sqlParameters as SqlParameter[]);
+            int rows = SQLDataProvider.ExecuteNonQuery(connection, transaction, CommandType.Text, strSql.ToString(), sqlParameters);
             if (rows > 0)
             {
                 return true;
@@ -259,7 +259,7 @@ namespace Fly.Log
 			strSql.Append("  from User_Log_Data ");
 			strSql.Append(" where " + strWhere);
 
-			DataSet ds = SQLDataProvider.ExecuteDataset(connection, transaction, CommandType.Text, strSql.ToString(), sqlParameters as SqlParameter[]);
+			DataSet ds = SQLDataProvider.ExecuteDataset(connection, transaction, CommandType.Text, strSql.ToString(), sqlParameters);
 			// Zero matches and several matches both return null. Only a single match is returned.
 			if(ds.Tables[0].Rows.Count == 1)
 			{
@@ -309,7 +309,7 @@ namespace Fly.Log
             {
                 strSql.Append(" where " + strWhere);
             }
-            DataTable dt = SQLDataProvider.ExecuteDataTable(connection, transaction, CommandType.Text, strSql.ToString(), sqlParameters as SqlParameter[]);
+            DataTable dt = SQLDataProvider.ExecuteDataTable(connection, transaction, CommandType.Text, strSql.ToString(), sqlParameters);
             foreach (DataRow dr in dt.Rows)
             {
                 list.Add(FormatModel(dr));
@@ -334,7 +334,7 @@ namespace Fly.Log
             }
             // The provider receives startRecord and maxRecord along with the unpaged query, so
             // strWhere follows the same rules as the other lists.
-            DataTable dt = SQLDataProvider.ExecuteDataTable(startRecord, maxRecord, connection, transaction, CommandType.Text, strSql.ToString(), sqlParameters as SqlParameter[]);
+            DataTable dt = SQLDataProvider.ExecuteDataTable(startRecord, maxRecord, connection, transaction, CommandType.Text, strSql.ToString(), sqlParameters);
             foreach (DataRow dr in dt.Rows)
             {
                 list.Add(FormatModel(dr));
@@ -356,7 +356,7 @@ namespace Fly.Log
                 strSql.Append(" where " + strWhere);
             }
 
-            DataTable dt = SQLDataProvider.ExecuteDataTable(connection, transaction, CommandType.Text, strSql.ToString(), sqlParameters as SqlParameter[]);
+            DataTable dt = SQLDataProvider.ExecuteDataTable(connection, transaction, CommandType.Text, strSql.ToString(), sqlParameters);
 
             int result = 0;
             // If the count cannot be parsed, the result stays 0.
@@ -382,8 +382,8 @@ namespace Fly.Log
             if (!this.disposed)
             {
                 // With disposing false, the connection is not touched, because it may already be
-                // finalized.
-                if (disposing)
+                // finalized; a caller's connection is left to the caller.
+                if (disposing && this.ownsConnection)
                 {
                     this.connection.Close();
                     this.connection.Dispose();

@@ -67,8 +67,8 @@ namespace Fly.FlyCommon
             provider.IV = encode.GetBytes(iv);
             MemoryStream stream = new MemoryStream(stringToDecrypt);
             CryptoStream stream2 = new CryptoStream(stream, provider.CreateDecryptor(), CryptoStreamMode.Read);
-            StreamReader reader = new StreamReader(stream2);
-            string str = reader.ReadLine();
+            StreamReader reader = new StreamReader(stream2, encode);
+            string str = reader.ReadToEnd();
             reader.Close();
             stream2.Close();
             stream.Close();

@@ -166,7 +166,7 @@ namespace Fly.FlyCommon
                                             break;
                                         default:
                                             {
-                                                if (typeName != tempObj.GetType().ToString())
+                                                if (!fromPropertie.PropertyType.IsInstanceOfType(tempObj))
                                                 {
                                                     fromPropertie.SetValue(toEntity, tempObj.ToString(), null);
                                                 }
@@ -204,7 +204,7 @@ namespace Fly.FlyCommon
         public static object GetInstancePropertyValue<T>(T entity, string propertyName)
             where T : new()
         {
-            object value = new object();
+            object value = null;
             try
             {
                 if (entity != null)

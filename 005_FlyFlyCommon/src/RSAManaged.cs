@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Security.Cryptography;
 namespace Fly.FlyCommon
 {
@@ -76,6 +77,8 @@ namespace Fly.FlyCommon
             byte[] buffer1 = hash.ComputeHash(data);
             //数字签名比对
             byte[] buffer2 = Decrypt(signature, privateKey);
+            //解密丢掉的前导零按哈希长度补回
+            if (buffer2 != null && buffer2.Length < buffer1.Length) buffer2 = new byte[buffer1.Length - buffer2.Length].Concat(buffer2).ToArray();
 
             if (buffer2 != null && buffer2.Length == buffer1.Length)
             {
@@ -162,6 +165,8 @@ namespace Fly.FlyCommon
             byte[] buffer1 = hash.ComputeHash(data);
             //数字签名比对
             byte[] buffer2 = Decrypt(signature, publicKey);
+            //解密丢掉的前导零按哈希长度补回
+            if (buffer2 != null && buffer2.Length < buffer1.Length) buffer2 = new byte[buffer1.Length - buffer2.Length].Concat(buffer2).ToArray();
 
             if (buffer2 != null && buffer2.Length == buffer1.Length)
             {
@@ -192,6 +197,9 @@ namespace Fly.FlyCommon
                     BigInteger s = new BigInteger(buffer);
                     BigInteger d = s.modPow(e, m);
                     byte[] dBuffer = d.getBytes();
+                    //每组定长写出（加密为模长，解密的非末组为模长减一），保留前导零
+                    int width = blockSize < publicKey.Modulus.Length ? publicKey.Modulus.Length : (index + count < data.Length ? blockSize - 1 : dBuffer.Length);
+                    stream.Write(new byte[width - dBuffer.Length], 0, width - dBuffer.Length);
                     stream.Write(dBuffer, 0, dBuffer.Length);
                     index += count;
                 }
@@ -218,6 +226,9 @@ namespace Fly.FlyCommon
                     BigInteger s = new BigInteger(buffer);
                     BigInteger e = s.modPow(d, m);
                     byte[] eBuffer = e.getBytes();
+                    //每组定长写出（加密为模长，解密的非末组为模长减一），保留前导零
+                    int width = blockSize < privateKey.Modulus.Length ? privateKey.Modulus.Length : (index + count < data.Length ? blockSize - 1 : eBuffer.Length);
+                    stream.Write(new byte[width - eBuffer.Length], 0, width - eBuffer.Length);
                     stream.Write(eBuffer, 0, eBuffer.Length);
 
                     index += count;

@@ -18,9 +18,11 @@ namespace Fly.FlyCommon
                 return false;
             foreach (string aInput in inText)
             {
+                // 制表符、换行与注释也算作分隔
+                string text = System.Text.RegularExpressions.Regex.Replace(aInput.ToLower(), @"\s|/\*|\*/", " ");
                 foreach (string aStr in denyString.Split('|'))
                 {
-                    if (aInput.ToLower().IndexOf(aStr + " ") > -1 || aInput.ToLower().IndexOf(" " + aStr) > -1)
+                    if (text.IndexOf(aStr + " ") > -1 || text.IndexOf(" " + aStr) > -1)
                     {
                         return true;
                     }

@@ -49,7 +49,9 @@ namespace Fly.FlyCommon
             string alias = null;
 
             // 生成证书实例
-            Pkcs12Store pk12 = new Pkcs12Store(new FileStream(Path, FileMode.Open, FileAccess.Read), password.ToCharArray());
+            Pkcs12Store pk12;
+            using (FileStream stream = new FileStream(Path, FileMode.Open, FileAccess.Read))
+                pk12 = new Pkcs12Store(stream, password.ToCharArray());
 
             // 得到别名
             System.Collections.IEnumerator aliases = pk12.Aliases.GetEnumerator();
@@ -91,37 +93,37 @@ namespace Fly.FlyCommon
         public string Author
         {
             get { return info["Author"]; }
-            set { info.Add("Author", value); }
+            set { info["Author"] = value; }
         }
 
         public string Title
         {
             get { return info["Title"]; }
-            set { info.Add("Title", value); }
+            set { info["Title"] = value; }
         }
 
         public string Subject
         {
             get { return info["Subject"]; }
-            set { info.Add("Subject", value); }
+            set { info["Subject"] = value; }
         }
 
         public string Keywords
         {
             get { return info["Keywords"]; }
-            set { info.Add("Keywords", value); }
+            set { info["Keywords"] = value; }
         }
 
         public string Producer
         {
             get { return info["Producer"]; }
-            set { info.Add("Producer", value); }
+            set { info["Producer"] = value; }
         }
 
         public string Creator
         {
             get { return info["Creator"]; }
-            set { info.Add("Creator", value); }
+            set { info["Creator"] = value; }
         }
 
 
@@ -151,7 +153,7 @@ namespace Fly.FlyCommon
     {
         // PDF签署信息
         private Cert myCert;
-        private MetaData metadata;
+        private MetaData metadata = new MetaData();
 
         // PDF读者对象
         private PdfReader reader;

@@ -1,7 +1,8 @@
 // Stand-in for the RA server that 004's RaCertManagerImpl talks to: a loopback console program that
 // reads and writes the project's own serviceframe packets (version 1.2), keeps its records in
 // memory, issues certificates with a CA key made at start and answers each OPERATION with the
-// fields the client reads. Usage: mono RaServer.exe <port> <accountHash>
+// fields the client reads. Usage: mono RaServer.exe <port> <accountHash> [characterEncoding]
+// Values are read and written in the character encoding given (the system default without one).
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -46,6 +47,7 @@ public class RaServer
     }
 
     static readonly SecureRandom Random = new SecureRandom();
+    static Encoding Charset = Encoding.Default;
     readonly string accountHash;
     readonly AsymmetricCipherKeyPair caKeys;
     readonly X509Certificate caCert;
@@ -65,6 +67,7 @@ public class RaServer
     static void Main(string[] args)
     {
         var server = new RaServer(args[1]);
+        if (args.Length > 2) Charset = Encoding.GetEncoding(args[2]);
         var listener = new TcpListener(IPAddress.Loopback, int.Parse(args[0]));
         listener.Start();
         Console.WriteLine("RA stand-in listening on 127.0.0.1:" + args[0]);
@@ -88,7 +91,7 @@ public class RaServer
                 catch (IOException) { return; }
                 var input = new NameValueCollection();
                 foreach (NameValuePair pair in ToList(request.NVRepository))
-                    input[pair.Name] = DataPacket.GetValue(pair.Name, request);
+                    input[pair.Name] = pair.GetValue().Length == 0 ? null : Charset.GetString(pair.GetValue());
                 var reply = new DataPacket(ServiceFrameProtocolVersion.VERSION_1_2);
                 try
                 {
@@ -119,7 +122,7 @@ public class RaServer
     int Answer(NameValueCollection input, NVRepository output)
     {
         string operation = Required(input, "OPERATION");
-        if (operation != "EERevoke" && Required(input, "ACCOUNT_HASH") != accountHash)
+        if (Required(input, "ACCOUNT_HASH") != accountHash)
             throw new RaError(UnknownAccount, "unknown account hash");
         switch (operation)
         {
@@ -253,9 +256,9 @@ public class RaServer
                 List<Record> page = matches.Skip(start).Take(count).ToList();
                 foreach (Record record in page)
                 {
-                    output.Add(new NameValuePair(first, record.Fields[first] ?? ""));
+                    output.Add(Pair(first, record.Fields[first] ?? ""));
                     Write(output, record.Fields, record.Fields.AllKeys.Where(n => n != first && n != last).ToArray());
-                    output.Add(new NameValuePair(last, matches.Count.ToString()));
+                    output.Add(Pair(last, matches.Count.ToString()));
                 }
                 WriteSql(output, page.Count, start);
                 return 0;
@@ -265,9 +268,9 @@ public class RaServer
 
     static void WriteSql(NVRepository output, int count, int index)
     {
-        output.Add(new NameValuePair("SQL_RECORDS_COUNT", count.ToString()));
-        output.Add(new NameValuePair("SQL_RECORDS_INDEX", index.ToString()));
-        output.Add(new NameValuePair("SQL_SCRIPT_RUNTIME", "0"));
+        output.Add(Pair("SQL_RECORDS_COUNT", count.ToString()));
+        output.Add(Pair("SQL_RECORDS_INDEX", index.ToString()));
+        output.Add(Pair("SQL_SCRIPT_RUNTIME", "0"));
     }
 
     int DownloadCA(NVRepository output)
@@ -382,6 +385,11 @@ public class RaServer
     static void Write(NVRepository output, NameValueCollection fields, params string[] names)
     {
         foreach (string name in names)
-            if (fields[name] != null) output.Add(new NameValuePair(name, fields[name]));
+            if (fields[name] != null) output.Add(Pair(name, fields[name]));
+    }
+
+    static NameValuePair Pair(string name, string value)
+    {
+        return new NameValuePair(name, Charset.GetBytes(value));
     }
 }

@@ -16,7 +16,7 @@ using Xunit;
 
 public class RaTests : IClassFixture<RaTests.Server>
 {
-    /// <summary>The RA stand-in, started from its own build beside the tests.</summary>
+    /// <summary>The RA stand-in, started from its own build beside the tests; it speaks GB18030.</summary>
     public class Server : IDisposable
     {
         public const string AccountHash = "ACCT-RA-01";
@@ -26,7 +26,7 @@ public class RaTests : IClassFixture<RaTests.Server>
         public Server()
         {
             string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "RaServer.exe");
-            process = Process.Start(new ProcessStartInfo("mono", exe + " " + Port + " " + AccountHash) { UseShellExecute = false, RedirectStandardOutput = true });
+            process = Process.Start(new ProcessStartInfo("mono", exe + " " + Port + " " + AccountHash + " GB18030") { UseShellExecute = false, RedirectStandardOutput = true });
             process.StandardOutput.ReadLine();
         }
 
@@ -110,6 +110,18 @@ public class RaTests : IClassFixture<RaTests.Server>
     }
 
     [Fact]
+    public void SpeaksTheCharacterEncodingThatTheUrlNames()
+    {
+        RaCertManager gb = RaFactory.GetRaCertManager(Server.AccountHash);
+        gb.AddRaService("ica://127.0.0.1:" + server.Port + "/?characterEncoding=GB18030");
+        Assert.True(gb.EnrollCert(User("张三")).Success);
+        var found = gb.QueryCerts(new UserInfo { UserName = "张三" }, 1, 10, null, null, null);
+        string pin = ((CertInfo)((System.Collections.ArrayList)found.Results)[0]).CertPin;
+        PickupResult picked = gb.PickupCert(pin, "challenge-张三", Request(Pki.NewKeys(), "x"));
+        Assert.Equal("张三", CertUtils.GetCertAlias(CertUtils.GetX509Certificate(Convert.FromBase64String(picked.CertSignBuf))));
+    }
+
+    [Fact]
     public void RenewsWithASignatureOfTheOldCertificate()
     {
         AsymmetricCipherKeyPair keys = Pki.NewKeys();
@@ -136,6 +148,7 @@ public class RaTests : IClassFixture<RaTests.Server>
     {
         PickupResult picked = EnrollAndPickup("Frank", Pki.NewKeys());
         Assert.Equal("A005", ra.RevokeCert(picked.CertSerialNumber, "guess", null).HexCode);
+        Assert.Equal("A003", RaFactory.GetRaCertManager("OTHER-ACCOUNT", "127.0.0.1", server.Port).RevokeCert(picked.CertSerialNumber, "challenge-Frank", null).HexCode);
 
         RevokeResult revoked = ra.RevokeCert(picked.CertSerialNumber, "challenge-Frank", null);
         Assert.True(revoked.Success);

@@ -97,6 +97,9 @@ public class PDFBLLTests : IClassFixture<PDFBLLTests.Site>
         Assert.Null(site.Host.Call("GenevatePDF", "x.pdf", "NOPE", "{\"$Name\":\"Ann\"}"));
         Assert.Null(site.Host.Call("GenevatePDF", "x.pdf", "R1", ""));
         Assert.Null(site.Host.Call("GetPdfSource", "R2", "{}"));
+        // A name that leaves the folder of saved files gives nothing.
+        Assert.Null(site.Host.Call("GenevatePDF", "../../templates/receipt.html", "R1", "{}"));
+        Assert.Null(site.Host.Call("GenevatePDF", "receipt.html", "../templates", "{}"));
     }
 
     [Fact]

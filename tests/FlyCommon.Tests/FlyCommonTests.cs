@@ -32,6 +32,11 @@ public class FlyCommonTests
         byte[] bytes = DESHelper.Encrypt2("hello des", "12345678", "87654321", Encoding.UTF8);
         Assert.Equal(hex, BitConverter.ToString(bytes).Replace("-", ""));
         Assert.Equal("hello des", DESHelper.Decrypt(bytes, "12345678", "87654321", Encoding.UTF8));
+
+        // The bytes form reads every line, in the caller's encoding.
+        Encoding latin1 = Encoding.GetEncoding("ISO-8859-1");
+        bytes = DESHelper.Encrypt2("café\nsecond line", "12345678", "87654321", latin1);
+        Assert.Equal("café\nsecond line", DESHelper.Decrypt(bytes, "12345678", "87654321", latin1));
     }
 
     [Fact]
@@ -50,6 +55,16 @@ public class FlyCommonTests
         byte[] signature = RSAManaged.Sign(data, priv, SHA1.Create());
         Assert.True(RSAManaged.Verify(data, pub, SHA1.Create(), signature));
         Assert.False(RSAManaged.Verify(Encoding.ASCII.GetBytes("other"), pub, SHA1.Create(), signature));
+
+        // Several blocks, one starting with a zero byte, and a hash starting with one (SHA-1 of "message 619").
+        byte[] blocks = new byte[300];
+        blocks[1] = 1;
+        blocks[pub.Modulus.Length - 1 + 5] = 7;
+        blocks[2 * (pub.Modulus.Length - 1)] = 9;
+        Assert.Equal(blocks, RSAManaged.Decrypt(RSAManaged.Encrypt(blocks, pub), priv));
+        byte[] zeroHash = Encoding.ASCII.GetBytes("message 619");
+        Assert.Equal(0, SHA1.Create().ComputeHash(zeroHash)[0]);
+        Assert.True(RSAManaged.Verify(zeroHash, pub, SHA1.Create(), RSAManaged.Sign(zeroHash, priv, SHA1.Create())));
 
         Assert.Null(FRSAPublicKey.FromXmlString("<NotAKey />"));
     }
@@ -95,6 +110,7 @@ public class FlyCommonTests
     {
         Assert.False(StringHelper.SqlFilter("plain name", "selection"));
         Assert.True(StringHelper.SqlFilter("ok", "1; DROP x; select * from t"));
+        Assert.True(StringHelper.SqlFilter("1;\tdelete\nfrom t"));
         Assert.False(StringHelper.SqlFilter());
     }
 
@@ -127,5 +143,9 @@ public class FlyCommonTests
         Assert.Equal("Approval", pkcs7.Reason);
         Assert.Contains("Test Signer", pkcs7.SigningCertificate.SubjectDN.ToString());
         Assert.Equal("Tester", reader.Info["Author"]);
+
+        // Without metadata the signature is still made.
+        signed = new PDFSigner(new PdfReader(output.ToArray()), cert).Sign("Approval", "", "", false);
+        Assert.Single(new lgpl::iTextSharp.text.pdf.PdfReader(signed).AcroFields.GetSignatureNames());
     }
 }

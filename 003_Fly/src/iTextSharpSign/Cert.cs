@@ -52,7 +52,9 @@ namespace iTextSharpSign
         private void processCert()
         {
             string alias = null;
-                Org.BouncyCastle.Pkcs.Pkcs12Store pk12 = new Org.BouncyCastle.Pkcs.Pkcs12Store(new System.IO.FileStream(Path, System.IO.FileMode.Open, System.IO.FileAccess.Read), password.ToCharArray());
+                Org.BouncyCastle.Pkcs.Pkcs12Store pk12;
+                using (System.IO.FileStream stream = new System.IO.FileStream(Path, System.IO.FileMode.Open, System.IO.FileAccess.Read))
+                    pk12 = new Org.BouncyCastle.Pkcs.Pkcs12Store(stream, password.ToCharArray());
                 System.Collections.IEnumerator enumerator = pk12.Aliases.GetEnumerator();
                 while (enumerator.MoveNext())
                 {

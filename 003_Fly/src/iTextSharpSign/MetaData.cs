@@ -26,39 +26,39 @@ namespace iTextSharpSign
         public string Author
         {
             get { return info["Author"]; }
-            set { info.Add("Author", value); }
+            set { info["Author"] = value; }
         }
 
         public string Title
         {
             get { return info["Title"]; }
-            set { info.Add("Title", value); }
+            set { info["Title"] = value; }
         }
 
         public string Subject
         {
             get { return info["Subject"]; }
-            set { info.Add("Subject", value); }
+            set { info["Subject"] = value; }
 
         }
 
         public string Keywords
         {
             get { return info["Keywords"]; }
-            set { info.Add("Keywords", value); }
+            set { info["Keywords"] = value; }
 
         }
 
         public string Producer
         {
             get { return info["Producer"]; }
-            set { info.Add("Producer", value); }
+            set { info["Producer"] = value; }
         }
 
         public string Creator
         {
             get { return info["Creator"]; }
-            set { info.Add("Creator", value); }
+            set { info["Creator"] = value; }
         }
 
 

@@ -11,7 +11,7 @@ namespace iTextSharpSign
     {
 
         private Cert myCert;
-        private MetaData metadata;
+        private MetaData metadata = new MetaData();
         private PdfReader reader;
 
         public PDFSigner(PdfReader reader)

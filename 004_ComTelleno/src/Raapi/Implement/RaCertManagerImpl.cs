@@ -591,6 +591,7 @@ namespace Com.Telleno.Raapi.Implement
 			NameValueCollection outList = new NameValueCollection();
 			reqList["CERT_SERIALNUMBER"] = CertUtils.GetICAValidSerialNumber(serialNumber);
 			reqList["OPERATION"] = "EERevoke";
+			reqList["ACCOUNT_HASH"] = accountHash;
 			reqList["TIMEOUT"] = Convert.ToString(timeOut);
 			// The challenge is written directly and may be null, unlike the optional fields
 			// elsewhere, which go through IfNotNullThenAdd.

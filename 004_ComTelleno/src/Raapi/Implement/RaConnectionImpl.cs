@@ -72,13 +72,13 @@ namespace Com.Telleno.Raapi.Implement
             icaPort = int.Parse(icaPortStr);
 
             // Removing the scheme, host, port and optional slash leaves the query part, e.g.
-            // "?version=2" or "version=2&characterEncoding=GBK"; with no query this is an empty
-            // string, never null.
+            // "?version=2" or "version=2&characterEncoding=GBK", whose leading "?" is dropped; with
+            // no query this is an empty string, never null.
             string paramStr = RegexUtils.ExceptMatches(icaUrl, "^ica://.*:[^/]*/?");
             NameValueCollection paramNVC = new NameValueCollection();
             if (paramStr != null)
             {
-                string[] paramArray = paramStr.Split('&');
+                string[] paramArray = paramStr.TrimStart('?').Split('&');
                 for (int i = 0; i < paramArray.Length; i++)
                 {
                     String param = paramArray[i].Trim();
@@ -103,8 +103,8 @@ namespace Com.Telleno.Raapi.Implement
 
             log.Debug("RaApi ServiceFrame版本 = [" + version + "]");
 
-            // Null when absent, which makes Request decode replies with the system default
-            // encoding.
+            // Null when absent, which makes Request encode requests and decode replies with the
+            // system default encoding.
             characterEncoding = paramNVC.Get("characterEncoding");
         }
 
@@ -122,8 +122,8 @@ namespace Com.Telleno.Raapi.Implement
         }
 
         /// <summary>
-        /// Sends inValue as one packet and copies every returned pair into outValue, decoded with
-        /// characterEncoding or the system default; a later pair with the same name overwrites an
+        /// Sends inValue as one packet and copies every returned pair into outValue, encoded and
+        /// decoded with characterEncoding or the system default; a later pair with the same name overwrites an
         /// earlier one.
         /// </summary>
         new public long Request(NameValueCollection inValue, NameValueCollection outValue)
@@ -250,11 +250,10 @@ namespace Com.Telleno.Raapi.Implement
                 string value_ = in_.Get(name);
                 if (characterEncoding != null)
                 {
-                    // Values are encoded with the system default encoding on both branches;
-                    // characterEncoding only changes what is logged.
-                    byte[] valueBytes = System.Text.Encoding.Default.GetBytes(value_);
+                    // Values are encoded with characterEncoding, as replies are decoded with it.
+                    byte[] valueBytes = System.Text.Encoding.GetEncoding(characterEncoding).GetBytes(value_);
                     sendPacket.NVRepository.Add(new NameValuePair(name, valueBytes));
-                    log.Debug("IN(" + characterEncoding + "): [" + name + "]=[" + System.Text.Encoding.Default.GetString(valueBytes) + "]");
+                    log.Debug("IN(" + characterEncoding + "): [" + name + "]=[" + value_ + "]");
                 }
                 else
                 {

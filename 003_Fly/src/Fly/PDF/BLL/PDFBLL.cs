@@ -62,6 +62,9 @@ namespace Fly.PDF.BLL
                 try
                 {
                     string savePath = HttpContext.Current.Server.MapPath(this.GetFilePath() + funcCode + "/");
+                    //文件须在保存目录之内（"\"也按目录分隔符算）
+                    if (!Path.GetFullPath((savePath + fileName).Replace('\\', '/')).StartsWith(Path.GetFullPath(HttpContext.Current.Server.MapPath(this.GetFilePath())).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar))
+                        return null;
                     if (File.Exists(savePath + fileName))
                     {
                         //如果已经存在
@@ -193,7 +196,7 @@ namespace Fly.PDF.BLL
                 }
                 catch (Exception)
                 {
-                    return null;
+                    throw;
                 }
 
                 PdfReader reader = new PdfReader(memory, System.Text.Encoding.ASCII.GetBytes(signTxt));// string文本加密字符串
@@ -519,6 +522,7 @@ namespace Fly.PDF.BLL
                 str = str.Replace("&quot;", "\"");
                 str = str.Replace("&lt;", "<");
                 str = str.Replace("&gt;", ">");
+                str = str.Replace("<br />", "\n");
                 str = str.Replace("<br/>", "\n");
                 return str;
             }
