@@ -214,9 +214,8 @@ namespace Fly.Common.WorkFlow
                 path.OptType = (OptType)int.Parse(xmlNode.Attributes[XmlNodeHelper.GetNodeAttr(XmlNodeAttrType.OptAttr)].Value.ToString());
 
                 auths = new List<IAuthorization>();
-                // Role and User entries are both stored as User objects in one list. Matching
-                // elsewhere uses only the Id, so a role and a user with the same Id cannot be told
-                // apart.
+                // Role and User entries are both stored as User objects in one list; Type tells
+                // them apart (0 for a Role, 1 for a User), as GetNextNode reads it.
                 GetEntities(xmlNode, XmlNodeXPathType.RoleNode, auths);
                 GetEntities(xmlNode, XmlNodeXPathType.UserNode, auths);
                 path.Authorizations = auths;
@@ -242,6 +241,7 @@ namespace Fly.Common.WorkFlow
                 guid = Guid.NewGuid();
                 user = new User();
                 user.Id = xmlNode.Attributes[XmlNodeHelper.GetNodeAttr(XmlNodeAttrType.IdAttr)].Value.ToString();
+                user.Type = xpathNode == XmlNodeXPathType.UserNode ? 1 : 0;
                 authorization.Add(user);
             }
         }
@@ -828,6 +828,8 @@ namespace Fly.Common.WorkFlow
                 return null;
             }
             List<Node> nodeList = _nodeList[classId + "@" + areaCode];
+            // A new record has no code yet: like an empty one, it is at node 0, state 0.
+            flowCode = flowCode ?? string.Empty;
             // A code whose finished flag is "1" is matched to the first final node, whatever steps
             // follow the flag.
             if (flowCode.StartsWith("1"))
@@ -1428,6 +1430,8 @@ namespace Fly.Common.WorkFlow
             }
             //获取解锁状态下的节点
             Node finalNode = nodeList.Where(o => o.IsFinal).FirstOrDefault();
+            // A flow without a final node, such as an empty class, has no finishing entry.
+            if (finalNode == null) return OperateProgressNodes(result);
             string last = (finalNode.NodeId.ToString() + finalNode.State.ToString()).PadLeft(3, '0');
             last = TransFlow(last, "7", finalNode);
             last = ClearUpFlowcode(last);

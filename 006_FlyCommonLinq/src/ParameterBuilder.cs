@@ -82,8 +82,9 @@ namespace Fly.Common.Linq
                 
                 Type propertyValueType = propertyValue.GetType();
 
-                // GetGenericTypeDefinition throws for a non-generic value, so every non-null
-                // public property of a condition must be a generic type.
+                // A property of a plain, non-generic type is no parameter value and is skipped.
+                if (!propertyValueType.IsGenericType)
+                    continue;
                 if (propertyValueType.GetGenericTypeDefinition() == typeof(ParameterValues<>)) // ParameterValues<>
                 {                   
                     GetMultiParameterExpression(
@@ -124,12 +125,14 @@ namespace Fly.Common.Linq
                 GetSingleParameterExpression(pe, values, property, pvs.Current, pvs.Current.GetType());
             }
 
+            // An empty value list, or one whose values are all null, adds nothing for this property.
+            if (values.Count == 0)
+                return;
+
             // Any logic value other than And or Or adds nothing for this property.
             switch (logic)
             {
                 case LogicEnum.And:
-                    // With an empty value list this adds null, which a later Expression.And or Or
-                    // rejects.
                     expressions.Add(BuildWhereAddExpression(values));
                     break;
                 case LogicEnum.Or:

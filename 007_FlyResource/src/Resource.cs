@@ -78,9 +78,10 @@ namespace Fly.Resource
         {
             XmlDocument doc = new XmlDocument();
             doc.XmlResolver = null;
-            // The map is cleared before the file is read, so a reload whose Load fails leaves no
-            // entries, and lookups during a reload may see a partial set.
-            innerResources.Clear();
+            // The entries are read into a new map that replaces the old one only once the whole
+            // file is read, so a failed reload keeps the old entries and lookups never see a
+            // partial set.
+            ConcurrentDictionary<String, String> resources = new ConcurrentDictionary<String, String>();
             doc.Load(fileName);
 
             XmlNodeList nodes = doc.SelectNodes(XmlNodeHelper.DATA_NODE);
@@ -91,8 +92,9 @@ namespace Fly.Resource
                 String key = node.Attributes[XmlNodeHelper.DATA_NAME_ATTR].Value;
                 String value = node.Attributes[XmlNodeHelper.DATA_VALUE_ATTR].Value;
                 // TryAdd keeps the first entry for a repeated name; later duplicates are ignored.
-                innerResources.TryAdd(key, value);
+                resources.TryAdd(key, value);
             }
+            innerResources = resources;
         }
 
         /// <summary>

@@ -56,6 +56,33 @@ public class CvmTests : IClassFixture<CvmTests.Configured>
         Assert.Equal(CertificateStatus.ILLEGAL_ISSUER, Verify(new Pki("CN=Root CA,O=Telleno Tests").Issue("CN=Forged", 2006)));
     }
 
+    /// <summary>Runs CVM in an application domain of its own, which has no entry assembly, as a web application's has none.</summary>
+    public class CvmInDomain : MarshalByRefObject
+    {
+        public CertificateStatus Verify(byte[] cert) { return CVM.GetInstance().VerifyCertificate(new MsCert(cert)); }
+    }
+
+    [Fact]
+    public void ReadsCvmXmlFromTheBaseDirectoryWithoutAnEntryAssembly()
+    {
+        string dir = Pki.TempDir();
+        foreach (string file in Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory, "*.dll"))
+            File.Copy(file, Path.Combine(dir, Path.GetFileName(file)));
+        foreach (string file in new[] { "root.cer", "root.crl", "cvm.xml" })
+            File.Copy(Path.Combine(cvm.Dir, file), Path.Combine(dir, file));
+        AppDomain domain = AppDomain.CreateDomain("no entry assembly", null, new AppDomainSetup { ApplicationBase = dir });
+        try
+        {
+            var runner = (CvmInDomain)domain.CreateInstanceAndUnwrap(typeof(CvmInDomain).Assembly.FullName, typeof(CvmInDomain).FullName);
+            Assert.Equal(CertificateStatus.VALID, runner.Verify(cvm.Ca.Issue("CN=Web user", 2010, accountHash: "ACCT01").GetEncoded()));
+        }
+        finally
+        {
+            AppDomain.Unload(domain);
+            Directory.Delete(dir, true);
+        }
+    }
+
     [Fact]
     public void AddsListsAndRemovesSupportedCas()
     {

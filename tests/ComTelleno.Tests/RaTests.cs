@@ -122,6 +122,16 @@ public class RaTests : IClassFixture<RaTests.Server>
     }
 
     [Fact]
+    public void SendsLongValuesInVersion10Packets()
+    {
+        RaCertManager v10 = RaFactory.GetRaCertManager(Server.AccountHash);
+        v10.AddRaService("ica://127.0.0.1:" + server.Port + "/?version=1");
+        UserInfo user = User("Long");
+        user.UserDescription = new string('d', 40000);
+        Assert.True(v10.EnrollCert(user).Success);
+    }
+
+    [Fact]
     public void RenewsWithASignatureOfTheOldCertificate()
     {
         AsymmetricCipherKeyPair keys = Pki.NewKeys();

@@ -27,6 +27,11 @@ public class UtilTests
         Assert.Throws<InvalidCastException>(() => CertUtils.GetCRLDistributionPointURL("not a certificate"));
         Assert.Equal("ACCT9", CertUtils.GetAccountHash(cert));
         Assert.Null(CertUtils.GetAccountHash(Ca.Cert));
+        Assert.Equal(new string('h', 200), CertUtils.GetAccountHash(Ca.Issue("CN=Long", 260, accountHash: new string('h', 200))));
+
+        var issuerAndSerial = CertUtils.GetIssuerAndSerialNumber(ms);
+        Assert.True(Ca.Cert.SubjectDN.Equivalent(issuerAndSerial.Name));
+        Assert.Equal(cert.SerialNumber, issuerAndSerial.CertificateSerialNumber.Value);
 
         Assert.True(CertUtils.IsOnValidPeriod(cert));
         Assert.True(CertUtils.IsOnValidPeriod(ms));
@@ -83,6 +88,8 @@ public class UtilTests
         FileUtils.SaveBytesToFile(new byte[] { 1, 2, 3, 4 }, file);
         FileUtils.SaveBytesToFile(new byte[] { 9 }, file);
         Assert.Equal(new byte[] { 9 }, FileUtils.ReadBytesFromFile(file));
+        using (new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.Read))
+            Assert.Equal(new byte[] { 9 }, FileUtils.ReadBytesFromFile(file));
         File.Delete(file);
     }
 }

@@ -20,6 +20,8 @@ public class ParameterBuilderTests
     public class AgeCondition : IParameterCondition
     {
         public ParameterValues<int> Age { get; set; }
+        public ParameterValue<string> Name { get; set; }
+        public string Note { get; set; }
     }
 
     static readonly Person[] People =
@@ -72,6 +74,10 @@ public class ParameterBuilderTests
         either.Values.Add(V(18, OptEnum.Equal));
         either.Values.Add(V(20, OptEnum.Equal));
         Assert.Equal(new[] { "Alice", "Bob" }, Names(new AgeCondition { Age = either }));
+
+        // No values, or only null ones, add nothing; a plain property is not a parameter.
+        var empty = new ParameterValues<int> { Logic = LogicEnum.And };
+        Assert.Equal(new[] { "Bob" }, Names(new AgeCondition { Age = empty, Name = V("Bob", OptEnum.Equal), Note = "any" }));
     }
 
     [Theory]

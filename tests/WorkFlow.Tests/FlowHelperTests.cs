@@ -27,6 +27,9 @@ public class FlowHelperTests
 
         var rejected = FlowHelper.GetNextFlowCode("auditor", "", "100", "A", "0,011", OptType.Reject);
         Assert.Equal("0,019", rejected.NextFlowCode);
+
+        // A new record has no code yet.
+        Assert.Equal("0,011", FlowHelper.GetNextFlowCode("creator", "", "100", "A", null, OptType.Post).NextFlowCode);
     }
 
     [Fact]
@@ -52,6 +55,10 @@ public class FlowHelperTests
         Assert.Equal("0", edit.NextFlowCode);
 
         Assert.False(FlowHelper.GetNextFlowCode("creator", "", "100", "A", "0,019", OptType.Edit).Result);
+
+        // A manager named by a User entry may edit too; a role is matched against Role entries alone.
+        Assert.True(FlowHelper.GetNextFlowCode("nobody", "admin", "100", "A", "1,019,021", OptType.Edit).Result);
+        Assert.False(FlowHelper.GetNextFlowCode("admin", "", "100", "A", "1,019,021", OptType.Edit).Result);
     }
 
     [Fact]

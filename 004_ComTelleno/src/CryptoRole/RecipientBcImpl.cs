@@ -40,9 +40,9 @@ namespace Com.Telleno.CryptoRole
         /// </summary>
         public override void InitCertWithKey(string pfxFileName, char[] keyPassword)
         {
-            FileStream fSrc = new FileStream(pfxFileName, FileMode.Open, FileAccess.Read);
-            Pkcs12Store store = new Pkcs12Store(fSrc, keyPassword);
-            fSrc.Close();
+            Pkcs12Store store;
+            using (FileStream fSrc = new FileStream(pfxFileName, FileMode.Open, FileAccess.Read))
+                store = new Pkcs12Store(fSrc, keyPassword);
 
             string alias = null;
             foreach (string temp in store.Aliases)

@@ -371,9 +371,8 @@ namespace Com.Telleno.Cvm
         private void SaveCrlToFile(X509Crl crl, string crlFilePath)
         {
             byte[] buffer = crl.GetEncoded();
-            System.IO.FileStream fs = new System.IO.FileStream(crlFilePath, System.IO.FileMode.Create);
-            fs.Write(buffer, 0, buffer.Length);
-            fs.Close();
+            using (System.IO.FileStream fs = new System.IO.FileStream(crlFilePath, System.IO.FileMode.Create))
+                fs.Write(buffer, 0, buffer.Length);
         }
 
         /// <summary>

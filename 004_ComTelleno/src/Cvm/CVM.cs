@@ -249,8 +249,9 @@ namespace Com.Telleno.Cvm
 		{
 			if (crlContexts == null) {
                 if (null == configFileName) {
-                    // The default config is cvm.xml in the directory of the entry assembly.
-                    String currentAssemblyFilePath = Assembly.GetEntryAssembly().Location;
+                    // The default config is cvm.xml in the directory of the entry assembly, or in
+                    // the application's base directory where there is none (a web application).
+                    String currentAssemblyFilePath = Assembly.GetEntryAssembly() != null ? Assembly.GetEntryAssembly().Location : Path.Combine(AppDomain.CurrentDomain.BaseDirectory, DEFAULT_CONFIG_FILE_NAME);
                     DirectoryInfo dir = new DirectoryInfo(currentAssemblyFilePath);
                     configFileName = dir.Parent.FullName + Path.DirectorySeparatorChar + DEFAULT_CONFIG_FILE_NAME;
                     log.Info("自动初始化，使用默认配置文件[" + configFileName + "]");

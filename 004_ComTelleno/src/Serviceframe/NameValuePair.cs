@@ -104,7 +104,9 @@ namespace Com.Telleno.Serviceframe
         /// </summary>
         internal static void Short2bytes(int n, byte[] ab)
         {
-            // Only the low 16 bits are written, big-endian: 300 gives bytes 0x01, 0x2C.
+            // Big-endian: 300 gives bytes 0x01, 0x2C. A length over 65535 does not fit and throws.
+            if (n > 0xFFFF)
+                throw new IOException("数据长度超过2字节的限制，Length=[" + n + "]。");
             ab[1] = (byte)((0xFF) & n);
             ab[0] = (byte)((0xFF00 & n) >> 8);
             return;
@@ -136,8 +138,8 @@ namespace Com.Telleno.Serviceframe
                 temp = b[i] & mask;
                 n |= temp;
             }
-            // Casting to short makes name lengths of 32768 or more negative, which ReadBytes
-            // rejects.
+            // Casting to short makes values of 32768 or more negative; lengths are read back
+            // unsigned by their callers.
             return (short)n;
         }
 
@@ -236,14 +238,14 @@ namespace Com.Telleno.Serviceframe
             Read(is_, lenBytes, 0, 2);
 
             // 名称
-            int length = Bytes2short(lenBytes);
+            int length = Bytes2short(lenBytes) & 0xFFFF;
             byte[] nameBytes = ReadBytes(is_, length);
 
             // 值的长度及值
             if (version == ServiceFrameProtocolVersion.VERSION_1_0)
             {
                 Read(is_, lenBytes, 0, 2);
-                length = Bytes2short(lenBytes);
+                length = Bytes2short(lenBytes) & 0xFFFF;
             }
             else if (version == ServiceFrameProtocolVersion.VERSION_1_1
                     || version == ServiceFrameProtocolVersion.VERSION_1_2)

@@ -144,12 +144,9 @@ namespace Com.Telleno.Util
             Asn1OctetString extVal = cert.GetExtensionValue(oid);
             if (extVal != null)
             {
-                // Cuts off the first two bytes, the outer OCTET STRING tag and a one-byte length,
-                // leaving the inner encoded value with its own tag; this offset only holds for
-                // values shorter than 128 bytes.
-                byte[] extValByte = extVal.GetDerEncoded();
-                byte[] resultByte = new byte[extValByte.Length - 2];
-                Array.Copy(extValByte, 2, resultByte, 0, resultByte.Length);
+                // The contents of the outer OCTET STRING, without its tag and length, whatever the
+                // length takes: the inner encoded value with its own tag.
+                byte[] resultByte = extVal.GetOctets();
                 return resultByte;
             }
             return null;
@@ -183,14 +180,15 @@ namespace Com.Telleno.Util
 
             IssuerAndSerialNumber issuerAndSerialNumber = null;
             //取得IssuerAndSerialNumber,用于validation request
-            MemoryStream bIssuer = new MemoryStream(System.Text.Encoding.Default.GetBytes(cert.Issuer));
+            MemoryStream bIssuer = new MemoryStream(GetX509Certificate(cert).IssuerDN.GetEncoded());
 
             Asn1InputStream astream = new Asn1InputStream(bIssuer);
             try
             {
                 DerSequence seq =(DerSequence)astream.ReadObject();
                 X509Name innerIssuer = X509Name.GetInstance(seq);
-                issuerAndSerialNumber = new IssuerAndSerialNumber(innerIssuer, new BigInteger(cert.GetSerialNumber()));
+                // GetSerialNumber gives the bytes little-endian; the string is big-endian hex.
+                issuerAndSerialNumber = new IssuerAndSerialNumber(innerIssuer, new BigInteger(cert.GetSerialNumberString(), 16));
                 return issuerAndSerialNumber;
             }
             catch (IOException)

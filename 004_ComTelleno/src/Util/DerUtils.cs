@@ -17,7 +17,7 @@ namespace Com.Telleno.Util
             else {
                 s = s.ToUpper();
             }
-            char first = s.ToCharArray () [0];
+            char first = s.Length > 0 ? s[0] : '0';
             switch (first)
             {
                 case '8':

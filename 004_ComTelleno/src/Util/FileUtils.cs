@@ -10,7 +10,7 @@ namespace Com.Telleno.Util
     {
         public static byte[] ReadBytesFromFile(string fileName)
         {
-            FileStream fs = new FileStream(fileName, System.IO.FileMode.Open);
+            FileStream fs = new FileStream(fileName, System.IO.FileMode.Open, System.IO.FileAccess.Read);
             // The length is cast to int, so files of 2 GB or more cannot be read this way.
             int length = (int)fs.Length;
 

@@ -19,8 +19,11 @@ namespace Com.Telleno.Raapi.Dictionary
 
         private void InitDictionary()
         {
-            lock (this)
+            // The lock and the flag are shared by every instance, as the dictionary is.
+            lock (errorDictionary)
             {
+                if (init)
+                    return;
                 String xmlFile = "ICADictionary.xml";
                 XmlDocument doc = new XmlDocument();
                 String file = AppDomain.CurrentDomain.BaseDirectory + "Bin" + Path.DirectorySeparatorChar + xmlFile;
