@@ -123,8 +123,8 @@ namespace Com.Telleno.Raapi.Implement
 
         /// <summary>
         /// Sends inValue as one packet and copies every returned pair into outValue, encoded and
-        /// decoded with characterEncoding or the system default; a later pair with the same name overwrites an
-        /// earlier one.
+        /// decoded with characterEncoding or the system default; a later pair with the same name
+        /// overwrites an earlier one.
         /// </summary>
         new public long Request(NameValueCollection inValue, NameValueCollection outValue)
         {
