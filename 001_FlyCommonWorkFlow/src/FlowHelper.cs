@@ -828,8 +828,8 @@ namespace Fly.Common.WorkFlow
                 return null;
             }
             List<Node> nodeList = _nodeList[classId + "@" + areaCode];
-            // A new record has no code yet: like an empty one, it is at node 0, state 0.
-            flowCode = flowCode ?? string.Empty;
+            // A new record has no code yet: like GetProgressNodes, it starts at "0" (node 0, state 0).
+            flowCode = string.IsNullOrEmpty(flowCode) ? "0" : flowCode;
             // A code whose finished flag is "1" is matched to the first final node, whatever steps
             // follow the flag.
             if (flowCode.StartsWith("1"))
