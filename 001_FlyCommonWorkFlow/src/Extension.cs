@@ -7,7 +7,6 @@ namespace Fly.Common.WorkFlow
         /// </summary>
         public static int TryParse(this int i, string value)
         {
-            i = 0;
             int.TryParse(value, out i);
             return i;
         }

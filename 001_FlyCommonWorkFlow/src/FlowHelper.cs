@@ -76,7 +76,6 @@ namespace Fly.Common.WorkFlow
             // not fetched during the load.
             xmlDoc.XmlResolver = null;
             xmlDoc.Load(filePath);
-            XmlElement xmlElem = xmlDoc.DocumentElement;
 
             XmlNodeList tplNodeList = xmlDoc.SelectNodes(XmlNodeHelper.GetNodeXPath(XmlNodeXPathType.TemplateNode));
             FlowTemplate flowTemplate;
@@ -85,8 +84,8 @@ namespace Fly.Common.WorkFlow
             foreach (XmlNode tplNode in tplNodeList)
             {
                 flowTemplate = new FlowTemplate();
-                flowTemplate.AreaCode = tplNode.Attributes[XmlNodeHelper.GetNodeAttr(XmlNodeAttrType.AreaAttr)].Value.ToString();
-                flowTemplate.Title = tplNode.Attributes[XmlNodeHelper.GetNodeAttr(XmlNodeAttrType.TitleAttr)].Value.ToString();
+                flowTemplate.AreaCode = tplNode.Attributes[XmlNodeHelper.GetNodeAttr(XmlNodeAttrType.AreaAttr)].Value;
+                flowTemplate.Title = tplNode.Attributes[XmlNodeHelper.GetNodeAttr(XmlNodeAttrType.TitleAttr)].Value;
 
                 instances = new List<FlowInstance>();
                 GetEntities(tplNode, instances);
@@ -116,8 +115,8 @@ namespace Fly.Common.WorkFlow
                 guid = Guid.NewGuid();
                 instance = new FlowInstance();
                 instance.Uid = guid;
-                instance.Title = classNode.Attributes[XmlNodeHelper.GetNodeAttr(XmlNodeAttrType.TitleAttr)].Value.ToString();
-                instance.ClassId = classNode.Attributes[XmlNodeHelper.GetNodeAttr(XmlNodeAttrType.IdAttr)].Value.ToString();
+                instance.Title = classNode.Attributes[XmlNodeHelper.GetNodeAttr(XmlNodeAttrType.TitleAttr)].Value;
+                instance.ClassId = classNode.Attributes[XmlNodeHelper.GetNodeAttr(XmlNodeAttrType.IdAttr)].Value;
 
                 nodes = new List<FlowNode>();
                 GetEntities(classNode, guid, nodes);
@@ -146,8 +145,8 @@ namespace Fly.Common.WorkFlow
                 node.Uid = guid;
                 node.Pid = instanceGuid;
                 node.Rid = instanceGuid;
-                node.Title = xmlNode.Attributes[XmlNodeHelper.GetNodeAttr(XmlNodeAttrType.TitleAttr)].Value.ToString();
-                node.NodeId = int.Parse(xmlNode.Attributes[XmlNodeHelper.GetNodeAttr(XmlNodeAttrType.IdAttr)].Value.ToString());
+                node.Title = xmlNode.Attributes[XmlNodeHelper.GetNodeAttr(XmlNodeAttrType.TitleAttr)].Value;
+                node.NodeId = int.Parse(xmlNode.Attributes[XmlNodeHelper.GetNodeAttr(XmlNodeAttrType.IdAttr)].Value);
 
                 states = new List<FlowNodeState>();
                 GetEntities(instanceGuid, xmlNode, guid, states);
@@ -178,8 +177,8 @@ namespace Fly.Common.WorkFlow
                 state.Uid = guid;
                 state.Pid = nodeGuid;
                 state.Rid = instanceGuid;
-                state.Title = xmlNode.Attributes[XmlNodeHelper.GetNodeAttr(XmlNodeAttrType.TitleAttr)].Value.ToString();
-                state.StateId = int.Parse(xmlNode.Attributes[XmlNodeHelper.GetNodeAttr(XmlNodeAttrType.IdAttr)].Value.ToString());
+                state.Title = xmlNode.Attributes[XmlNodeHelper.GetNodeAttr(XmlNodeAttrType.TitleAttr)].Value;
+                state.StateId = int.Parse(xmlNode.Attributes[XmlNodeHelper.GetNodeAttr(XmlNodeAttrType.IdAttr)].Value);
 
                 paths = new List<FlowNodePath>();
                 GetEntities(instanceGuid, xmlNode, guid, paths);
@@ -209,9 +208,9 @@ namespace Fly.Common.WorkFlow
                 path.Uid = guid;
                 path.Pid = stateGuid;
                 path.Rid = instanceGuid;
-                path.NodeId = int.Parse(xmlNode.Attributes[XmlNodeHelper.GetNodeAttr(XmlNodeAttrType.NodeAttr)].Value.ToString());
-                path.PathId = int.Parse(xmlNode.Attributes[XmlNodeHelper.GetNodeAttr(XmlNodeAttrType.StateAttr)].Value.ToString());
-                path.OptType = (OptType)int.Parse(xmlNode.Attributes[XmlNodeHelper.GetNodeAttr(XmlNodeAttrType.OptAttr)].Value.ToString());
+                path.NodeId = int.Parse(xmlNode.Attributes[XmlNodeHelper.GetNodeAttr(XmlNodeAttrType.NodeAttr)].Value);
+                path.StateId = int.Parse(xmlNode.Attributes[XmlNodeHelper.GetNodeAttr(XmlNodeAttrType.StateAttr)].Value);
+                path.OptType = (OptType)int.Parse(xmlNode.Attributes[XmlNodeHelper.GetNodeAttr(XmlNodeAttrType.OptAttr)].Value);
 
                 auths = new List<IAuthorization>();
                 // Role and User entries are both stored as User objects in one list; Type tells
@@ -228,20 +227,17 @@ namespace Fly.Common.WorkFlow
         /// 获取配置文件实体
         /// </summary>
         /// <param name="pathNode"></param>
-        /// <param name="xpathNode"></param>
+        /// <param name="xpathType"></param>
         /// <param name="authorization"></param>
-        private static void GetEntities(XmlNode pathNode, XmlNodeXPathType xpathNode, List<IAuthorization> authorization)
+        private static void GetEntities(XmlNode pathNode, XmlNodeXPathType xpathType, List<IAuthorization> authorization)
         {
-            XmlNodeList roleList = pathNode.SelectNodes(XmlNodeHelper.GetNodeXPath(xpathNode));
-            Guid guid;
+            XmlNodeList authorizationList = pathNode.SelectNodes(XmlNodeHelper.GetNodeXPath(xpathType));
             IAuthorization user;
-            foreach (XmlNode xmlNode in roleList)
+            foreach (XmlNode xmlNode in authorizationList)
             {
-
-                guid = Guid.NewGuid();
                 user = new User();
-                user.Id = xmlNode.Attributes[XmlNodeHelper.GetNodeAttr(XmlNodeAttrType.IdAttr)].Value.ToString();
-                user.Type = xpathNode == XmlNodeXPathType.UserNode ? 1 : 0;
+                user.Id = xmlNode.Attributes[XmlNodeHelper.GetNodeAttr(XmlNodeAttrType.IdAttr)].Value;
+                user.Type = xpathType == XmlNodeXPathType.UserNode ? 1 : 0;
                 authorization.Add(user);
             }
         }
@@ -253,7 +249,7 @@ namespace Fly.Common.WorkFlow
         private static void ConvertNodeList(List<FlowTemplate> templates)
         {
             string mapKey;
-            List<Node> oldNodeList;
+            List<Node> flatNodes;
             foreach (FlowTemplate tpl in templates)
             {
                 if (tpl == null) continue;
@@ -269,32 +265,32 @@ namespace Fly.Common.WorkFlow
                     {
                         _nodeList.Remove(mapKey);
                     }
-                    oldNodeList = new List<Node>();
-                    Node oldNode;
+                    flatNodes = new List<Node>();
+                    Node flatNode;
                     foreach (FlowNode node in instance.Nodes)
                     {
                         foreach (FlowNodeState state in node.States)
                         {
                             // Each (node, state) pair of the file becomes one flat Node, and its
                             // Title is the node title followed by the state title.
-                            oldNode = new Node();
-                            oldNode.State = state.StateId;
-                            oldNode.Uid = state.Uid;
-                            oldNode.NodeId = node.NodeId;
-                            oldNode.Title = node.Title + state.Title;
-                            oldNodeList.Add(oldNode);
+                            flatNode = new Node();
+                            flatNode.State = state.StateId;
+                            flatNode.Uid = state.Uid;
+                            flatNode.NodeId = node.NodeId;
+                            flatNode.Title = node.Title + state.Title;
+                            flatNodes.Add(flatNode);
                         }
                     }
                     // The second pass links the flat nodes. It runs only after every node exists,
                     // so a path can point to a node or state defined later in the file.
-                    if (oldNodeList != null && oldNodeList.Count > 0)
+                    if (flatNodes != null && flatNodes.Count > 0)
                     {
                         Node curNode;
                         foreach (FlowNode node in instance.Nodes)
                         {
                             foreach (FlowNodeState state in node.States)
                             {
-                                curNode = oldNodeList.Where(l => l.NodeId == node.NodeId && l.State == state.StateId).FirstOrDefault();
+                                curNode = flatNodes.Where(l => l.NodeId == node.NodeId && l.State == state.StateId).FirstOrDefault();
                                 // A state with no paths is a final node. So is a state that has an
                                 // UnlockReject path, as set below.
                                 if (state.NodePaths == null || state.NodePaths.Count <= 0)
@@ -303,7 +299,7 @@ namespace Fly.Common.WorkFlow
                                 }
                                 foreach (FlowNodePath path in state.NodePaths)
                                 {
-                                    Node child = oldNodeList.Where(l => l.NodeId == path.NodeId && l.State == path.PathId).FirstOrDefault();
+                                    Node child = flatNodes.Where(l => l.NodeId == path.NodeId && l.State == path.StateId).FirstOrDefault();
                                     // A path whose target node or state is not in this class is
                                     // skipped without error.
                                     if (child == null)
@@ -340,7 +336,7 @@ namespace Fly.Common.WorkFlow
                     // Nodes are stored even when the list is empty, so an empty class still counts
                     // as configured.
                     if (!_nodeList.ContainsKey(mapKey))
-                        _nodeList.Add(mapKey, oldNodeList);
+                        _nodeList.Add(mapKey, flatNodes);
                 }
             }
         }
@@ -361,10 +357,6 @@ namespace Fly.Common.WorkFlow
                 // ConvertNodeList changes the shared static map in place, one key at a time. Keys
                 // that are not in the new file keep the flows from earlier loads.
                 ConvertNodeList(flowTemplateList);
-            }
-            catch
-            {
-                throw;
             }
             finally
             {
@@ -477,8 +469,7 @@ namespace Fly.Common.WorkFlow
                 }
                 var nds = nodeList.Where(node => node.OperationAuthorization.Count(o => o.Authorizations.Count(a => a.Id == roleID) > 0) > 0);
 
-                List<Node> results = nds.ToList();
-                return results;
+                return nds.ToList();
             }
             // Returns null when the flow is missing or an argument is empty; msg is set only for
             // the empty-argument cases.
@@ -822,7 +813,7 @@ namespace Fly.Common.WorkFlow
         
         private static Node GetCurrentNode(string areaCode, string classId, string flowCode)
         {
-            Node curNode = new Node();
+            Node curNode;
             if (!_nodeList.ContainsKey(classId + "@" + areaCode))
             {
                 return null;
@@ -865,9 +856,9 @@ namespace Fly.Common.WorkFlow
         /// Edit and Delete it returns the current node itself, because those actions do not move
         /// the flow.
         /// </summary>
-        private static Node GetNextNode(string roleId, string manager, OptType optType, List<Node> nodeList, Node currenNode)
+        private static Node GetNextNode(string roleId, string manager, OptType optType, List<Node> nodeList, Node currentNode)
         {
-            if (currenNode == null) return null;
+            if (currentNode == null) return null;
             switch (optType)
             {
                 case OptType.Add:
@@ -876,12 +867,12 @@ namespace Fly.Common.WorkFlow
                     // Add, Edit and Delete are allowed only in states 0 and 1. They also need the
                     // role, or the manager, to be authorised on some successor. Here roleId must
                     // match an entry with Type 0 and manager an entry with Type 1.
-                    if (currenNode.State == 0 || currenNode.State == 1)
+                    if (currentNode.State == 0 || currentNode.State == 1)
                     {
-                        var cc= nodeList.Where(nodes => (currenNode.NextId.Count(cn => cn.Uid == nodes.Uid) > 0) && nodes.OperationAuthorization.Count(oa => (oa.Authorizations.Count(a1 => (a1.Id == roleId && a1.Type == 0) || (a1.Id == manager && a1.Type == 1))) > 0) > 0);
-                        if (cc.Count() > 0)
+                        var authorizedNextNodes = nodeList.Where(nodes => (currentNode.NextId.Count(cn => cn.Uid == nodes.Uid) > 0) && nodes.OperationAuthorization.Count(oa => (oa.Authorizations.Count(a1 => (a1.Id == roleId && a1.Type == 0) || (a1.Id == manager && a1.Type == 1))) > 0) > 0);
+                        if (authorizedNextNodes.Count() > 0)
                         {
-                            return currenNode;
+                            return currentNode;
                         }
 
                         return null;
@@ -896,12 +887,10 @@ namespace Fly.Common.WorkFlow
                     // For moving actions, the edge must carry the same OptType, and the target
                     // node must grant that OptType to roleId or manager. Type is not checked on
                     // this branch. The first match in NextId order wins.
-                    var temp = currenNode.NextId.Join(nodeList, nextN => nextN.Uid, nodes => nodes.Uid, (nextN, nodes) => new { nextN, nodes }).Where(a =>
+                    var temp = currentNode.NextId.Join(nodeList, nextN => nextN.Uid, nodes => nodes.Uid, (nextN, nodes) => new { nextN, nodes }).Where(a =>
                         (a.nextN.Opt == optType) && a.nodes.OperationAuthorization.Where(o => (o.Opt == optType) && (o.Authorizations.Where(
                                 f => f.Id == roleId || f.Id == manager)).Count() > 0).Count() > 0);
-                    var n = temp.Select(a => a.nodes).FirstOrDefault();
-                   
-                    return n;
+                    return temp.Select(a => a.nodes).FirstOrDefault();
             }
             return null;
         }
@@ -994,9 +983,9 @@ namespace Fly.Common.WorkFlow
                     // Only the first entry and the last entry are kept; every step in between is
                     // rebuilt from the last entry. For example, "0,011,031" becomes
                     // "0,019,029,031".
-                    string[] kg = result.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);//通过','进行分割，去掉重复的部分
-                    string first = kg.First();
-                    string last = kg.Last();
+                    string[] entries = result.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);//通过','进行分割，去掉重复的部分
+                    string first = entries.First();
+                    string last = entries.Last();
                     result = string.Empty;
 
                     // Character 1 of the last entry is its NodeId digit, not its state. It sets
@@ -1113,18 +1102,18 @@ namespace Fly.Common.WorkFlow
         /// <returns></returns>
         public static Dictionary<string, string> GetAllBusinessStatus(string areaCode, string classId, out string msg)
         {
-            List<Node> oldNodeList = GetNodesByClassID(areaCode, classId, out msg);
-            if (oldNodeList == null)
+            List<Node> nodeList = GetNodesByClassID(areaCode, classId, out msg);
+            if (nodeList == null)
             {
                 return null;
             }
             Dictionary<string, string> dic = new Dictionary<string, string>();
             // The empty key stands for "all" and is always the first entry.
             dic.Add("", "全部");
-            foreach (Node o in oldNodeList)
+            foreach (Node o in nodeList)
             {
-                string l = o.NodeId.ToString() + o.State.ToString();
-                string newFlow = string.Format("{0},{1}", o.IsFinal ? "1" : "0", l.PadLeft(3, '0'));
+                string nodeState = o.NodeId.ToString() + o.State.ToString();
+                string newFlow = string.Format("{0},{1}", o.IsFinal ? "1" : "0", nodeState.PadLeft(3, '0'));
                 // "0,000", which is node 0, state 0 unfinished, is reduced to "0", the same form
                 // CreateNextCode gives.
                 newFlow = newFlow == "0,000" ? "0" : newFlow;
@@ -1159,8 +1148,7 @@ namespace Fly.Common.WorkFlow
             string dicKey = classId + "@" + areaCode;
             if (_nodeList.ContainsKey(dicKey))
             {
-                List<Node> nodeList = _nodeList[dicKey];
-                return nodeList;
+                return _nodeList[dicKey];
             }
             return null;
         }
@@ -1190,8 +1178,7 @@ namespace Fly.Common.WorkFlow
             Dictionary<string, string> libDic = new Dictionary<string, string>();
             foreach (string code in processDic.Keys)
             {
-                string l = code;
-                string newFlow = string.Format("{0},{1}", processDic[code] ? "1" : "0", l.PadLeft(3, '0'));
+                string newFlow = string.Format("{0},{1}", processDic[code] ? "1" : "0", code.PadLeft(3, '0'));
                 newFlow = newFlow == "0,000" ? "0" : newFlow;
                 string flow =ClearUpFlowcode(newFlow);
                 if (!string.IsNullOrEmpty(flow) && !libDic.ContainsKey(flow))
@@ -1385,7 +1372,7 @@ namespace Fly.Common.WorkFlow
             List<Node> nodeList = null;
             if (_nodeList != null && _nodeList.ContainsKey(dicKey))
             {
-                nodeList = _nodeList[classId + "@" + areaCode];
+                nodeList = _nodeList[dicKey];
             }
             else return result;
             // One progress entry is built for each node reachable by Post, Audit or Reject, so a
@@ -1407,10 +1394,10 @@ namespace Fly.Common.WorkFlow
                     // Predecessors reached through an UnlockReject link are left out. Each
                     // remaining predecessor adds one code for reaching this node.
                     var temp = nodeList.Join(node.PrevId, pnode => pnode.Uid, preNode => preNode.Uid, (pnode, preNode) => new { pnode, preNode }).Where(a => a.preNode.Opt != OptType.UnlockReject).Select(a => a.pnode);
-                    List<Node> currentTitileNodes = temp.ToList();
-                    if (currentTitileNodes != null && currentTitileNodes.Count > 0)
+                    List<Node> currentTitleNodes = temp.ToList();
+                    if (currentTitleNodes != null && currentTitleNodes.Count > 0)
                     {
-                        foreach (Node ctNode in currentTitileNodes)
+                        foreach (Node ctNode in currentTitleNodes)
                         {
                             string value = (ctNode.NodeId.ToString() + ctNode.State.ToString()).PadLeft(3, '0');
                             value = TransFlow(value, ((int)opt).ToString(), ctNode);
@@ -1443,9 +1430,7 @@ namespace Fly.Common.WorkFlow
             fNode.IsCurrent = last == flowCode;
             result.Add(fNode);
 
-            List<ProgressNode> pNodes=OperateProgressNodes(result);
-
-            return pNodes;
+            return OperateProgressNodes(result);
         }
         /// <summary>
         /// Merges entries while keeping the order each group is first seen in. All Post entries

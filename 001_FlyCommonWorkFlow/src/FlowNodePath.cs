@@ -48,16 +48,16 @@ namespace Fly.Common.WorkFlow
             }
         }
 
-        private int _pathId;
-        public int PathId
+        private int _stateId;
+        public int StateId
         {
             get
             {
-                return _pathId;
+                return _stateId;
             }
             set
             {
-                _pathId = value;
+                _stateId = value;
             }
         }
 
