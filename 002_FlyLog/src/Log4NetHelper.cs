@@ -59,11 +59,11 @@ namespace Fly.Log
 
             string fileName = GetFileName(setting, logType);
 
-            FileAppender app = new FileAppender(layout, fileName);
+            FileAppender appender = new FileAppender(layout, fileName);
 
             // Each call replaces the root logger's appender, so a line goes to this file alone.
             LogManager.GetRepository().ResetConfiguration();
-            BasicConfigurator.Configure(app);
+            BasicConfigurator.Configure(appender);
         }
 
         public static void Log(LoggerSetting setting, string message, LogType logType)

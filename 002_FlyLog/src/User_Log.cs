@@ -223,7 +223,7 @@ namespace Fly.Log
                 // pick them up because the connection is then non-null.
                 DataAccess.BeginTransaction();
                 IUser_Log dataProvider = DataAccess.CreateUser_Log();
-                IUser_Log_Data dataProvider2 = DataAccess.CreateUser_Log_Data();
+                IUser_Log_Data logDataProvider = DataAccess.CreateUser_Log_Data();
 
                 // The new log id returned here links the data row to its log row, so the log row
                 // must be inserted first.
@@ -233,7 +233,7 @@ namespace Fly.Log
                 user_Log_Data.LogId = id;
                 user_Log_Data.CurrentData = strdata;
                 user_Log_Data.OriginalData = stroriginalData;
-                dataProvider2.Add(user_Log_Data);
+                logDataProvider.Add(user_Log_Data);
 
                 // The log row and the data row commit together or not at all.
                 DataAccess.SubmitTransaction();
@@ -351,18 +351,18 @@ namespace Fly.Log
             }
             if (!string.IsNullOrEmpty(startDate))
             {
-                SqlParameter pDate1 = new SqlParameter("@isrtDate1", System.Data.SqlDbType.DateTime);
+                SqlParameter pStartDate = new SqlParameter("@isrtDate1", System.Data.SqlDbType.DateTime);
                 // The date string is passed as it is and converted by ADO.NET when the command
                 // runs; text that is not a valid date fails at that point.
-                pDate1.Value = startDate;
-                parameterList.Add(pDate1);
+                pStartDate.Value = startDate;
+                parameterList.Add(pStartDate);
                 whereClause += " and isrtDate>=@isrtDate1 ";
             }
             if (!string.IsNullOrEmpty(endDate))
             {
-                SqlParameter pDate2 = new SqlParameter("@isrtDate2", System.Data.SqlDbType.DateTime);
-                pDate2.Value = endDate;
-                parameterList.Add(pDate2);
+                SqlParameter pEndDate = new SqlParameter("@isrtDate2", System.Data.SqlDbType.DateTime);
+                pEndDate.Value = endDate;
+                parameterList.Add(pEndDate);
                 // The end date is exclusive; for the whole of one day, pass the next day as the
                 // end date.
                 whereClause += " and isrtDate<@isrtDate2 ";
