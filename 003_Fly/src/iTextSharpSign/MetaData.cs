@@ -71,10 +71,10 @@ namespace iTextSharpSign
         public byte[] getStreamedMetaData()
         {
 
-            MemoryStream baos = new MemoryStream();
-            XmpWriter writer = new XmpWriter(baos, info);
+            MemoryStream stream = new MemoryStream();
+            XmpWriter writer = new XmpWriter(stream, info);
             writer.Close();
-            return baos.ToArray();
+            return stream.ToArray();
         }
     }
 }

@@ -68,16 +68,16 @@ namespace Fly.PDF.BLL
                     if (File.Exists(savePath + fileName))
                     {
                         //如果已经存在
-                        Stream streamReader = new FileStream(savePath + fileName, FileMode.Open, FileAccess.Read);
-                        byte[] file = new byte[streamReader.Length];
-                        using (BinaryReader str = new BinaryReader(streamReader))
-                            str.Read(file, 0, file.Length);
+                        Stream fileStream = new FileStream(savePath + fileName, FileMode.Open, FileAccess.Read);
+                        byte[] file = new byte[fileStream.Length];
+                        using (BinaryReader reader = new BinaryReader(fileStream))
+                            reader.Read(file, 0, file.Length);
                         return file;
                     }
                     var htmltemp = GetHtmlTemp(funcCode);
                     if (htmltemp != null)
                     {
-                        string htmlText = this.HTMLhtmlTempReplace(htmltemp.File, parameters);
+                        string htmlText = this.HTMLTempReplace(htmltemp.File, parameters);
                         if (htmlText != null)
                         {
                             byte[] file = this.ConvertHtmlTextToPDF(htmlText);
@@ -106,7 +106,7 @@ namespace Fly.PDF.BLL
                 var htmltemp = GetHtmlTemp(funcCode);
                 if (htmltemp == null)
                     return null;
-                return this.HTMLhtmlTempReplace(htmltemp.File, parameters);
+                return this.HTMLTempReplace(htmltemp.File, parameters);
             }
 
             /// <summary>
@@ -115,7 +115,7 @@ namespace Fly.PDF.BLL
             /// <param name="htmlTemp">模板文件</param>
             /// <param name="parameters">参数列表</param>
             /// <returns></returns>
-            private  string HTMLhtmlTempReplace(string htmlTemp, string parameters)
+            private  string HTMLTempReplace(string htmlTemp, string parameters)
             {
                 string htmlText = ConvertHtmlText(htmlTemp);
                 Dictionary<string, string> dictionary = JsonConvert.DeserializeObject<Dictionary<string, string>>(parameters);
@@ -188,21 +188,12 @@ namespace Fly.PDF.BLL
             /// <returns></returns>
             private byte[] PDFSetSign(byte[] memory, string signTitle, string signTxt, string signContact = "")
             {
-                Cert c = null;
                 MetaData md = new MetaData();
-                try
-                {
-                    c = new Cert(HttpContext.Current.Server.MapPath(@"pfx/bm.pfx"), "<certificate-password>");//证书密码;
-                }
-                catch (Exception)
-                {
-                    throw;
-                }
+                Cert c = new Cert(HttpContext.Current.Server.MapPath(@"pfx/bm.pfx"), "<certificate-password>");//证书密码;
 
                 PdfReader reader = new PdfReader(memory, System.Text.Encoding.ASCII.GetBytes(signTxt));// string文本加密字符串
                 PDFSigner ps = new PDFSigner(reader, c, md);
-                byte[] bytes = ps.Sign(signTitle, signContact, "", false);
-                return bytes;
+                return ps.Sign(signTitle, signContact, "", false);
             }
             /// <summary>
             /// 保存PDF
@@ -237,7 +228,7 @@ namespace Fly.PDF.BLL
                 string filePath = string.Empty;
                 if (ConfigurationManager.AppSettings["fileUrl"] != null)
                 {
-                    filePath = ConfigurationManager.AppSettings["fileUrl"].ToString();
+                    filePath = ConfigurationManager.AppSettings["fileUrl"];
                 }
                 return filePath;
             }
@@ -297,47 +288,47 @@ namespace Fly.PDF.BLL
             /// <summary>
             /// 获取服务器数据
             /// </summary>
-            /// <param name="Url">服务器地址</param>
+            /// <param name="url">服务器地址</param>
             /// <returns></returns>
-            private string GetHttpData(string Url)
+            private string GetHttpData(string url)
             {
-                string encoding = null;
-                string jsondata = null;
+                string error = null;
+                string responseText = null;
                 System.Net.WebResponse response = null;
-                System.Net.WebRequest wReq = System.Net.WebRequest.Create(Url);
-                wReq.Timeout = 50000;
+                System.Net.WebRequest request = System.Net.WebRequest.Create(url);
+                request.Timeout = 50000;
                 try
                 {
-                    response = wReq.GetResponse();
+                    response = request.GetResponse();
                 }
                 catch (System.Net.WebException webExc)
                 {
-                    encoding = webExc.Message.ToString();
-                    System.Web.HttpContext.Current.Response.Write(encoding);
+                    error = webExc.Message;
+                    System.Web.HttpContext.Current.Response.Write(error);
                 }
                 catch (System.Exception exc)
                 {
-                    encoding = exc.ToString();
-                    System.Web.HttpContext.Current.Response.Write(encoding);
+                    error = exc.ToString();
+                    System.Web.HttpContext.Current.Response.Write(error);
                 }
                 finally
                 {
                     if (response != null)
                     {
-                        StreamReader myreader = new StreamReader(response.GetResponseStream(), Encoding.GetEncoding("utf-8"));
-                        jsondata = myreader.ReadToEnd();
-                        myreader.Close();
+                        StreamReader reader = new StreamReader(response.GetResponseStream(), Encoding.GetEncoding("utf-8"));
+                        responseText = reader.ReadToEnd();
+                        reader.Close();
                         response.Close();
                     }
                 }
-                return jsondata;
+                return responseText;
             }
+            #region 利用ABCpdf生成PDF文件 公共方法
             /// <summary>
             /// 利用ABCpdf生成PDF文件
             /// </summary>
             /// <param name="htmlText">Html内容</param>
             /// <returns></returns>
-            #region 利用ABCpdf生成PDF文件 公共方法
             public byte[] ConvertHtmlTextToPagePDF(string htmlText)
             {
                 if (string.IsNullOrEmpty(htmlText))
@@ -424,7 +415,7 @@ namespace Fly.PDF.BLL
             }
             #endregion
 
-            #region 利用itextShape生成 公共方法
+            #region 利用iTextSharp生成 公共方法
 
             /// <summary>
             /// 利用ITextSharp生成PDF文件

@@ -6,10 +6,10 @@ namespace Fly.PDF.BLL
 {
    public class UnicodeFontFactory : iTextSharp.text.FontFactoryImp
     {
-        private static readonly string arialFontPath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Fonts) + "\\simsun.ttc" + ",1";
+        private static readonly string simsunFontPath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Fonts) + "\\simsun.ttc" + ",1";
         public override Font GetFont(string fontname, string encoding, bool embedded, float size, int style, BaseColor color, bool cached)
         {
-            BaseFont bf = BaseFont.CreateFont(arialFontPath, BaseFont.IDENTITY_H, false);
+            BaseFont bf = BaseFont.CreateFont(simsunFontPath, BaseFont.IDENTITY_H, false);
             return new Font(bf, size, style, color);
         }
     }
