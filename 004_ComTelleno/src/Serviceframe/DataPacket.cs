@@ -50,9 +50,9 @@ namespace Com.Telleno.Serviceframe
                   throw new Exception();
               }
               int version = Version;
-              if (version == 1 || version == 2) {
+              if (version == ServiceFrameProtocolVersion.VERSION_1_0 || version == ServiceFrameProtocolVersion.VERSION_1_1) {
               }
-              else if (Version == 3) {  // for NVP3
+              else if (Version == ServiceFrameProtocolVersion.VERSION_1_2) {  // for NVP3
                   // Version 3 adds one byte to the length, for the version byte written after the
                   // length field.
                   length++;
@@ -124,10 +124,10 @@ namespace Com.Telleno.Serviceframe
         byte[] ab = new byte[4];
 
         int version = Version;
-        if (version == 1 || version == 2) {
+        if (version == ServiceFrameProtocolVersion.VERSION_1_0 || version == ServiceFrameProtocolVersion.VERSION_1_1) {
             Int2bytes(len, ab);
         }
-        else if (Version == 3) { // for NVP3
+        else if (Version == ServiceFrameProtocolVersion.VERSION_1_2) { // for NVP3
             len++;
             Int2bytes(len, ab);
             // The high bit of the first length byte marks v3; lengths must therefore stay under
@@ -140,8 +140,8 @@ namespace Com.Telleno.Serviceframe
 
         os.Write(ab, 0, ab.Length);
 
-        if (Version == 3) {
-            os.WriteByte(3);
+        if (Version == ServiceFrameProtocolVersion.VERSION_1_2) {
+            os.WriteByte(ServiceFrameProtocolVersion.VERSION_1_2);
         }
 
         NameValuePair.Short2bytes(m_status, ab);
@@ -159,26 +159,26 @@ namespace Com.Telleno.Serviceframe
         return len;
     }
 
-    public static DataPacket GetInstance(Stream inValue, bool forceV2) 
+    public static DataPacket GetInstance(Stream inStream, bool forceV2) 
     {
         DataPacket datapacket = new DataPacket(0);
 
         byte[] ab = new byte[8192];
-        NameValuePair.Read(inValue, ab, 0, 4);
+        NameValuePair.Read(inStream, ab, 0, 4);
 
         int len = 0;
         // Without the high bit, the version cannot be read from the stream, so the caller picks 1
         // or 2 via forceV2.
         if ((ab[0] & 0x80) == 0) {
-            if (forceV2) datapacket.Version = 2; else datapacket.Version = 1;
+            if (forceV2) datapacket.Version = ServiceFrameProtocolVersion.VERSION_1_1; else datapacket.Version = ServiceFrameProtocolVersion.VERSION_1_0;
             len = Bytes2int(ab);
         }
         else {
             byte[] buffer = new byte[1];
-            NameValuePair.Read(inValue, buffer, 0, 1);
+            NameValuePair.Read(inStream, buffer, 0, 1);
             int v = Byte2int(buffer[0]);
-            if (v == 3) {
-                datapacket.Version = 3;
+            if (v == ServiceFrameProtocolVersion.VERSION_1_2) {
+                datapacket.Version = ServiceFrameProtocolVersion.VERSION_1_2;
                 // The v3 flag is cleared before decoding, so the length excludes the marker bit.
                 ab[0] &= 0x7F;
                 len = Bytes2int(ab);
@@ -204,12 +204,12 @@ namespace Com.Telleno.Serviceframe
             ab = new byte[len];
         }
 
-        NameValuePair.Read(inValue, ab, 0, 2);
+        NameValuePair.Read(inStream, ab, 0, 2);
         datapacket.m_status = NameValuePair.Bytes2short(ab);
-        NameValuePair.Read(inValue, ab, 0, 2);
+        NameValuePair.Read(inStream, ab, 0, 2);
         int up = NameValuePair.Bytes2short(ab);
         for (int i = 0; i < up; i++) {
-            NameValuePair nv = NameValuePair.GetInstance(inValue, datapacket.Version);
+            NameValuePair nv = NameValuePair.GetInstance(inStream, datapacket.Version);
             datapacket.NVRepository.Add(nv);
         }
 

@@ -205,7 +205,7 @@ namespace Com.Telleno.Serviceframe
         /// <summary>
         /// 将指定的输入流中指定长度的字节读入指定的输出数组中
         /// </summary>
-        internal static void Read(Stream is_, byte[] out_, int off, int nLen)
+        internal static void Read(Stream inStream, byte[] buffer, int off, int nLen)
         {
             int nLenRead = -1;
 
@@ -215,7 +215,7 @@ namespace Com.Telleno.Serviceframe
             {
                 do
                 {
-                    nLenRead = is_.Read(out_, off, nLen);
+                    nLenRead = inStream.Read(buffer, off, nLen);
                     
                     if (nLenRead <= 0)
                     {
@@ -230,28 +230,28 @@ namespace Com.Telleno.Serviceframe
         /// <summary>
         /// 得到一个名值对
         /// </summary>
-        internal static NameValuePair GetInstance(Stream is_, int version)
+        internal static NameValuePair GetInstance(Stream inStream, int version)
         {
             byte[] lenBytes = new byte[2];
 
             // 名称长度
-            Read(is_, lenBytes, 0, 2);
+            Read(inStream, lenBytes, 0, 2);
 
             // 名称
             int length = Bytes2short(lenBytes) & 0xFFFF;
-            byte[] nameBytes = ReadBytes(is_, length);
+            byte[] nameBytes = ReadBytes(inStream, length);
 
             // 值的长度及值
             if (version == ServiceFrameProtocolVersion.VERSION_1_0)
             {
-                Read(is_, lenBytes, 0, 2);
+                Read(inStream, lenBytes, 0, 2);
                 length = Bytes2short(lenBytes) & 0xFFFF;
             }
             else if (version == ServiceFrameProtocolVersion.VERSION_1_1
                     || version == ServiceFrameProtocolVersion.VERSION_1_2)
             {
                 byte[] lenBytes4 = new byte[4];
-                Read(is_, lenBytes4, 0, 4);
+                Read(inStream, lenBytes4, 0, 4);
                 length = Bytes2int(lenBytes4);
             }
             else
@@ -259,7 +259,7 @@ namespace Com.Telleno.Serviceframe
                 throw new IOException("不支持的协议版本，Version=[" + version + "]。");
             }
 
-            byte[] valueBytes = ReadBytes(is_, length);
+            byte[] valueBytes = ReadBytes(inStream, length);
 
             NameValuePair ret = new NameValuePair(Encoding.Default.GetString(nameBytes), valueBytes);
             // The version is copied from the stream so Size and Serialize use the same length
@@ -271,7 +271,7 @@ namespace Com.Telleno.Serviceframe
         /// <summary>
         /// 从输入流中分块读取指定长度的字节，内存随实际收到的数据增长
         /// </summary>
-        private static byte[] ReadBytes(Stream is_, int length)
+        private static byte[] ReadBytes(Stream inStream, int length)
         {
             if (length < 0)
                 throw new IOException("无效的数据长度，Length=[" + length + "]。");
@@ -283,7 +283,7 @@ namespace Com.Telleno.Serviceframe
             while (length > 0)
             {
                 int n = Math.Min(length, chunk.Length);
-                Read(is_, chunk, 0, n);
+                Read(inStream, chunk, 0, n);
                 buffer.Write(chunk, 0, n);
                 length -= n;
             }

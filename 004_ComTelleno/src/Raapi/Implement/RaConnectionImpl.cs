@@ -108,7 +108,7 @@ namespace Com.Telleno.Raapi.Implement
             characterEncoding = paramNVC.Get("characterEncoding");
         }
 
-        new public void Close()
+        public void Close()
         {
             try
             {
@@ -126,7 +126,7 @@ namespace Com.Telleno.Raapi.Implement
         /// decoded with characterEncoding or the system default; a later pair with the same name
         /// overwrites an earlier one.
         /// </summary>
-        new public long Request(NameValueCollection inValue, NameValueCollection outValue)
+        public long Request(NameValueCollection inValue, NameValueCollection outValue)
         {
             DataPacket dataPacket = RequestDataPacket(inValue);
             dataPacket.Version = version;
@@ -141,19 +141,19 @@ namespace Com.Telleno.Raapi.Implement
             {
                 NameValuePair nvp = nvRepository.ElementAt(i);
                 string name = nvp.Name;
-                string value_ = null;
+                string value = null;
                 if (characterEncoding != null)
                 {
-                    value_ = new String(System.Text.Encoding.GetEncoding(characterEncoding).GetChars(nvp.GetValue()));
-                    log.Debug("OUT(" + characterEncoding + "): [" + name + "]=[" + value_ + "]");
+                    value = new String(System.Text.Encoding.GetEncoding(characterEncoding).GetChars(nvp.GetValue()));
+                    log.Debug("OUT(" + characterEncoding + "): [" + name + "]=[" + value + "]");
                 }
                 else
                 {
                     /*以系统缺省字符集转换字符串*/
-                    value_ = new String(System.Text.Encoding.Default.GetChars(nvp.GetValue()));
-                    log.Debug("OUT: [" + name + "]=[" + value_ + "]");
+                    value = new String(System.Text.Encoding.Default.GetChars(nvp.GetValue()));
+                    log.Debug("OUT: [" + name + "]=[" + value + "]");
                 }
-                outValue.Set(nvp.Name, value_);
+                outValue.Set(nvp.Name, value);
             }
 
             return dataPacket.Status;
@@ -162,15 +162,15 @@ namespace Com.Telleno.Raapi.Implement
         /// <summary>
         /// Splits a multi-record reply into one collection per record: a pair named by
         /// NEXT_RESULT_TAG starts a record and the pair named by TOTAL_TAG ends it and adds it to
-        /// out_. Returns 2 or 3 without sending anything when either tag name is missing from the
+        /// outValue. Returns 2 or 3 without sending anything when either tag name is missing from the
         /// input.
         /// </summary>
-        new public long Request(NameValueCollection in_,
-                ArrayList out_, PipeInteger total,
+        public long Request(NameValueCollection inValue,
+                ArrayList outValue, PipeInteger total,
                 NameValueCollection sqlOut)
         {
-            string nextResultTag = in_.Get("NEXT_RESULT_TAG");
-            string totalTag = in_.Get("TOTAL_TAG");
+            string nextResultTag = inValue.Get("NEXT_RESULT_TAG");
+            string totalTag = inValue.Get("TOTAL_TAG");
             if (nextResultTag == null)
             {
                 return 2;
@@ -180,7 +180,7 @@ namespace Com.Telleno.Raapi.Implement
                 return 3;
             }
 
-            DataPacket dataPacket = RequestDataPacket(in_);
+            DataPacket dataPacket = RequestDataPacket(inValue);
             dataPacket.Version = version;
 
             long status = dataPacket.Status;
@@ -193,16 +193,16 @@ namespace Com.Telleno.Raapi.Implement
             {
                 NameValuePair nvp = nvRepository.ElementAt(i);
                 String name = nvp.Name;
-                string value_ = null;
+                string value = null;
                 if (characterEncoding != null)
                 {
-                    value_ = new String(System.Text.Encoding.GetEncoding(characterEncoding).GetChars(nvp.GetValue()));
-                    log.Debug("OUT(" + characterEncoding + "): " + name + "=" + value_);
+                    value = new String(System.Text.Encoding.GetEncoding(characterEncoding).GetChars(nvp.GetValue()));
+                    log.Debug("OUT(" + characterEncoding + "): " + name + "=" + value);
                 }
                 else
                 {
-                    value_ = new String(System.Text.Encoding.Default.GetChars(nvp.GetValue()));
-                    log.Debug("OUT: " + name + "=" + value_);
+                    value = new String(System.Text.Encoding.Default.GetChars(nvp.GetValue()));
+                    log.Debug("OUT: " + name + "=" + value);
                 }
 
                 if (name.Equals(nextResultTag))
@@ -210,24 +210,24 @@ namespace Com.Telleno.Raapi.Implement
                     // Pairs seen before the first start tag are collected in a collection that is
                     // discarded here.
                     nvc = new NameValueCollection();
-                    nvc[nextResultTag] = value_;
+                    nvc[nextResultTag] = value;
                     continue;
                 }
 
-                nvc[name] = value_;
+                nvc[name] = value;
 
                 if (name.Equals(totalTag))
                 {
                     /* 一条记录的结束 */
-                    out_.Add(nvc);
-                    total.Value = int.Parse(value_);
+                    outValue.Add(nvc);
+                    total.Value = int.Parse(value);
                 }
                 else if (name.Equals("SQL_RECORDS_COUNT")
                         || name.Equals("SQL_RECORDS_INDEX")
                         || name.Equals("SQL_SCRIPT_RUNTIME"))
                 {
                     // These summary values go into sqlOut and are also kept in the current record.
-                    sqlOut[name] = value_;
+                    sqlOut[name] = value;
                 }
             }
 
@@ -238,27 +238,27 @@ namespace Com.Telleno.Raapi.Implement
         /// Writes all input pairs as one packet and blocks until the reply packet has been read;
         /// replies are read with the large-field flag only for protocol version 1.1.
         /// </summary>
-        private DataPacket RequestDataPacket(NameValueCollection in_)
+        private DataPacket RequestDataPacket(NameValueCollection inValue)
         {
-            IEnumerator names = in_.AllKeys.GetEnumerator();
+            IEnumerator names = inValue.AllKeys.GetEnumerator();
 
             DataPacket sendPacket = new DataPacket(version);
-            for (int i = 0; i < in_.Count; i++)
+            for (int i = 0; i < inValue.Count; i++)
             {
                 names.MoveNext();
                 string name = (string)names.Current;
-                string value_ = in_.Get(name);
+                string value = inValue.Get(name);
                 if (characterEncoding != null)
                 {
                     // Values are encoded with characterEncoding, as replies are decoded with it.
-                    byte[] valueBytes = System.Text.Encoding.GetEncoding(characterEncoding).GetBytes(value_);
+                    byte[] valueBytes = System.Text.Encoding.GetEncoding(characterEncoding).GetBytes(value);
                     sendPacket.NVRepository.Add(new NameValuePair(name, valueBytes));
-                    log.Debug("IN(" + characterEncoding + "): [" + name + "]=[" + value_ + "]");
+                    log.Debug("IN(" + characterEncoding + "): [" + name + "]=[" + value + "]");
                 }
                 else
                 {
-                    sendPacket.NVRepository.Add(new NameValuePair(name, value_));
-                    log.Debug("IN: [" + name + "]=[" + value_ + "]");
+                    sendPacket.NVRepository.Add(new NameValuePair(name, value));
+                    log.Debug("IN: [" + name + "]=[" + value + "]");
                 }
             }
 
