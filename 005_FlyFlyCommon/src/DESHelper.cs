@@ -16,9 +16,9 @@ namespace Fly.FlyCommon
             provider.Key = encode.GetBytes(key);
             provider.IV = encode.GetBytes(iv);
             MemoryStream stream = new MemoryStream();
-            CryptoStream stream2 = new CryptoStream(stream, provider.CreateEncryptor(), CryptoStreamMode.Write);
-            stream2.Write(bytes, 0, bytes.Length);
-            stream2.FlushFinalBlock();
+            CryptoStream cryptoStream = new CryptoStream(stream, provider.CreateEncryptor(), CryptoStreamMode.Write);
+            cryptoStream.Write(bytes, 0, bytes.Length);
+            cryptoStream.FlushFinalBlock();
             StringBuilder builder = new StringBuilder();
             foreach (byte b in stream.ToArray())
             {
@@ -66,11 +66,11 @@ namespace Fly.FlyCommon
             provider.Key = encode.GetBytes(key);
             provider.IV = encode.GetBytes(iv);
             MemoryStream stream = new MemoryStream(stringToDecrypt);
-            CryptoStream stream2 = new CryptoStream(stream, provider.CreateDecryptor(), CryptoStreamMode.Read);
-            StreamReader reader = new StreamReader(stream2, encode);
+            CryptoStream cryptoStream = new CryptoStream(stream, provider.CreateDecryptor(), CryptoStreamMode.Read);
+            StreamReader reader = new StreamReader(cryptoStream, encode);
             string str = reader.ReadToEnd();
             reader.Close();
-            stream2.Close();
+            cryptoStream.Close();
             stream.Close();
             return str;
         }
@@ -83,13 +83,12 @@ namespace Fly.FlyCommon
             byte[] buffer = new byte[stringToDecrypt.Length / 2];
             for (int i = 0; i < (stringToDecrypt.Length / 2); i++)
             {
-                int num2 = Convert.ToInt32(stringToDecrypt.Substring(i * 2, 2), 0x10);
-                buffer[i] = (byte)num2;
+                buffer[i] = (byte)Convert.ToInt32(stringToDecrypt.Substring(i * 2, 2), 0x10);
             }
             MemoryStream stream = new MemoryStream();
-            CryptoStream stream2 = new CryptoStream(stream, provider.CreateDecryptor(), CryptoStreamMode.Write);
-            stream2.Write(buffer, 0, buffer.Length);
-            stream2.FlushFinalBlock();
+            CryptoStream cryptoStream = new CryptoStream(stream, provider.CreateDecryptor(), CryptoStreamMode.Write);
+            cryptoStream.Write(buffer, 0, buffer.Length);
+            cryptoStream.FlushFinalBlock();
             return encode.GetString(stream.ToArray());
         }
         #endregion

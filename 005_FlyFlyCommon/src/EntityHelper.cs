@@ -21,53 +21,53 @@ namespace Fly.FlyCommon
 
                     if (fromProperties != null && fromProperties.Length > 0)
                     {
-                        foreach (PropertyInfo fromPropertie in fromProperties)
+                        foreach (PropertyInfo fromProperty in fromProperties)
                         {
                             try
                             {
-                                object tempObj = typeof(T).InvokeMember(fromPropertie.Name, BindingFlags.GetProperty | BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public, null, fromEntity, null);
-                                if (fromPropertie != null && tempObj != null && fromPropertie.Name.ToUpper() != "ID")
+                                object value = typeof(T).InvokeMember(fromProperty.Name, BindingFlags.GetProperty | BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public, null, fromEntity, null);
+                                if (fromProperty != null && value != null && fromProperty.Name.ToUpper() != "ID")
                                 {
-                                    string typeName = fromPropertie.PropertyType.ToString();
+                                    string typeName = fromProperty.PropertyType.ToString();
                                     switch (typeName)
                                     {
                                         case "System.Int16":
                                         case "System.Nullable`1[System.Int16]":
-                                            fromPropertie.SetValue(toEntity, Convert.ToInt16(tempObj), null);
+                                            fromProperty.SetValue(toEntity, Convert.ToInt16(value), null);
                                             break;
                                         case "System.Int32":
                                         case "System.Nullable`1[System.Int32]":
-                                            fromPropertie.SetValue(toEntity, Convert.ToInt32(tempObj), null);
+                                            fromProperty.SetValue(toEntity, Convert.ToInt32(value), null);
                                             break;
                                         case "System.Int64":
                                         case "System.Nullable`1[System.Int64]":
-                                            fromPropertie.SetValue(toEntity, Convert.ToInt64(tempObj), null);
+                                            fromProperty.SetValue(toEntity, Convert.ToInt64(value), null);
                                             break;
                                         case "System.Boolean":
                                         case "System.Nullable`1[System.Boolean]":
-                                            fromPropertie.SetValue(toEntity, Convert.ToBoolean(tempObj), null);
+                                            fromProperty.SetValue(toEntity, Convert.ToBoolean(value), null);
                                             break;
                                         case "System.DateTime":
                                         case "System.Nullable`1[System.DateTime]":
-                                            fromPropertie.SetValue(toEntity, Convert.ToDateTime(tempObj), null);
+                                            fromProperty.SetValue(toEntity, Convert.ToDateTime(value), null);
                                             break;
                                         case "System.Decimal":
                                         case "System.Nullable`1[System.Decimal]":
-                                            fromPropertie.SetValue(toEntity, Convert.ToDecimal(tempObj), null);
+                                            fromProperty.SetValue(toEntity, Convert.ToDecimal(value), null);
                                             break;
                                         case "System.Double":
                                         case "System.Nullable`1[System.Double]":
-                                            fromPropertie.SetValue(toEntity, Convert.ToDouble(tempObj), null);
+                                            fromProperty.SetValue(toEntity, Convert.ToDouble(value), null);
                                             break;
                                         case "System.Guid":
-                                            if ((Guid)tempObj != Guid.Empty)
+                                            if ((Guid)value != Guid.Empty)
                                             {
-                                                fromPropertie.SetValue(toEntity, tempObj, null);
+                                                fromProperty.SetValue(toEntity, value, null);
                                             }
                                             break;
                                         default:
                                             {
-                                                fromPropertie.SetValue(toEntity, tempObj, null);
+                                                fromProperty.SetValue(toEntity, value, null);
                                                 break;
                                             }
                                     }
@@ -113,66 +113,66 @@ namespace Fly.FlyCommon
 
                     if (fromProperties != null && fromProperties.Length > 0)
                     {
-                        foreach (PropertyInfo fromPropertie in fromProperties)
+                        foreach (PropertyInfo fromProperty in fromProperties)
                         {
-                            if (!propertyNames.Contains(fromPropertie.Name))
+                            if (!propertyNames.Contains(fromProperty.Name))
                             {
                                 continue;
                             }
                             try
                             {
-                                object tempObj = typeof(T).InvokeMember(fromPropertie.Name, BindingFlags.GetProperty | BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public, null, fromEntity, null);
-                                if (fromPropertie != null && tempObj != null)
+                                object value = typeof(T).InvokeMember(fromProperty.Name, BindingFlags.GetProperty | BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public, null, fromEntity, null);
+                                if (fromProperty != null && value != null)
                                 {
-                                    string typeName = fromPropertie.PropertyType.ToString();
+                                    string typeName = fromProperty.PropertyType.ToString();
 
                                     switch (typeName)
                                     {
                                         case "System.Int16":
                                         case "System.Nullable`1[System.Int16]":
-                                            fromPropertie.SetValue(toEntity, Convert.ToInt16(tempObj), null);
+                                            fromProperty.SetValue(toEntity, Convert.ToInt16(value), null);
                                             break;
                                         case "System.Int32":
                                         case "System.Nullable`1[System.Int32]":
-                                            fromPropertie.SetValue(toEntity, Convert.ToInt32(tempObj), null);
+                                            fromProperty.SetValue(toEntity, Convert.ToInt32(value), null);
                                             break;
                                         case "System.Int64":
                                         case "System.Nullable`1[System.Int64]":
-                                            fromPropertie.SetValue(toEntity, Convert.ToInt64(tempObj), null);
+                                            fromProperty.SetValue(toEntity, Convert.ToInt64(value), null);
                                             break;
                                         case "System.Boolean":
                                         case "System.Nullable`1[System.Boolean]":
-                                            fromPropertie.SetValue(toEntity, Convert.ToBoolean(tempObj), null);
+                                            fromProperty.SetValue(toEntity, Convert.ToBoolean(value), null);
                                             break;
                                         case "System.DateTime":
                                         case "System.Nullable`1[System.DateTime]":
-                                            fromPropertie.SetValue(toEntity, Convert.ToDateTime(tempObj), null);
+                                            fromProperty.SetValue(toEntity, Convert.ToDateTime(value), null);
                                             break;
                                         case "System.Decimal":
                                         case "System.Nullable`1[System.Decimal]":
-                                            fromPropertie.SetValue(toEntity, Convert.ToDecimal(tempObj), null);
+                                            fromProperty.SetValue(toEntity, Convert.ToDecimal(value), null);
                                             break;
                                         case "System.Double":
                                         case "System.Nullable`1[System.Double]":
-                                            fromPropertie.SetValue(toEntity, Convert.ToDouble(tempObj), null);
+                                            fromProperty.SetValue(toEntity, Convert.ToDouble(value), null);
                                             break;
                                         case "System.Byte":
                                         case "System.Nullable`1[System.Byte]":
-                                            fromPropertie.SetValue(toEntity, Convert.ToByte(tempObj), null);
+                                            fromProperty.SetValue(toEntity, Convert.ToByte(value), null);
                                             break;
                                         case "System.Guid":
                                         case "System.Nullable`1[System.Guid]":
-                                            fromPropertie.SetValue(toEntity, tempObj, null);
+                                            fromProperty.SetValue(toEntity, value, null);
                                             break;
                                         default:
                                             {
-                                                if (!fromPropertie.PropertyType.IsInstanceOfType(tempObj))
+                                                if (!fromProperty.PropertyType.IsInstanceOfType(value))
                                                 {
-                                                    fromPropertie.SetValue(toEntity, tempObj.ToString(), null);
+                                                    fromProperty.SetValue(toEntity, value.ToString(), null);
                                                 }
                                                 else
                                                 {
-                                                    fromPropertie.SetValue(toEntity, tempObj, null);
+                                                    fromProperty.SetValue(toEntity, value, null);
                                                 }
                                                 break;
                                             }

@@ -135,11 +135,11 @@ namespace Fly.FlyCommon
         public byte[] getStreamedMetaData()
         {
             // 写数据流
-            MemoryStream baos = new MemoryStream();
-            XmpWriter xmp = new XmpWriter(baos, info);
+            MemoryStream stream = new MemoryStream();
+            XmpWriter xmp = new XmpWriter(stream, info);
             xmp.Close();
 
-            return baos.ToArray();
+            return stream.ToArray();
         }
 
         // 构造函数

@@ -74,17 +74,17 @@ namespace Fly.FlyCommon
             if (signature == null) throw new ArgumentNullException("signature");
 
             //哈希运算
-            byte[] buffer1 = hash.ComputeHash(data);
+            byte[] hashBuffer = hash.ComputeHash(data);
             //数字签名比对
-            byte[] buffer2 = Decrypt(signature, privateKey);
+            byte[] signedHash = Decrypt(signature, privateKey);
             //解密丢掉的前导零按哈希长度补回
-            if (buffer2 != null && buffer2.Length < buffer1.Length) buffer2 = new byte[buffer1.Length - buffer2.Length].Concat(buffer2).ToArray();
+            if (signedHash != null && signedHash.Length < hashBuffer.Length) signedHash = new byte[hashBuffer.Length - signedHash.Length].Concat(signedHash).ToArray();
 
-            if (buffer2 != null && buffer2.Length == buffer1.Length)
+            if (signedHash != null && signedHash.Length == hashBuffer.Length)
             {
-                for (int i = 0; i < buffer2.Length; i++)
+                for (int i = 0; i < signedHash.Length; i++)
                 {
-                    if (buffer2[i] != buffer1[i]) return false;
+                    if (signedHash[i] != hashBuffer[i]) return false;
                 }
                 return true;
             }
@@ -162,17 +162,17 @@ namespace Fly.FlyCommon
 
 
             //哈希运算
-            byte[] buffer1 = hash.ComputeHash(data);
+            byte[] hashBuffer = hash.ComputeHash(data);
             //数字签名比对
-            byte[] buffer2 = Decrypt(signature, publicKey);
+            byte[] signedHash = Decrypt(signature, publicKey);
             //解密丢掉的前导零按哈希长度补回
-            if (buffer2 != null && buffer2.Length < buffer1.Length) buffer2 = new byte[buffer1.Length - buffer2.Length].Concat(buffer2).ToArray();
+            if (signedHash != null && signedHash.Length < hashBuffer.Length) signedHash = new byte[hashBuffer.Length - signedHash.Length].Concat(signedHash).ToArray();
 
-            if (buffer2 != null && buffer2.Length == buffer1.Length)
+            if (signedHash != null && signedHash.Length == hashBuffer.Length)
             {
-                for (int i = 0; i < buffer2.Length; i++)
+                for (int i = 0; i < signedHash.Length; i++)
                 {
-                    if (buffer2[i] != buffer1[i]) return false;
+                    if (signedHash[i] != hashBuffer[i]) return false;
                 }
                 return true;
             }
@@ -289,11 +289,11 @@ namespace Fly.FlyCommon
                     if (xmlread.LocalName != "Modulus" && !xmlread.ReadToFollowing("Modulus")) return null;
                     string modulus = xmlread.ReadElementContentAsString();
                     if (xmlread.LocalName != "D" && !xmlread.ReadToFollowing("D")) return null;
-                    string dIndex = xmlread.ReadElementContentAsString();
+                    string d = xmlread.ReadElementContentAsString();
                     return new FRSAPrivateKey
                     {
                         Modulus = Convert.FromBase64String(modulus),
-                        D = Convert.FromBase64String(dIndex)
+                        D = Convert.FromBase64String(d)
                     };
                 }
             }
