@@ -30,7 +30,7 @@ namespace Fly.Common.Linq
 
                 List<Expression> expressions = BuildExpressionList(condition, conditionType, pe);
 
-                return BuildWhereCondition<T>(query, pe, BuildWhereAddExpression(expressions));
+                return BuildWhereCondition<T>(query, pe, BuildWhereAndExpression(expressions));
                 
             }// 2.如果是一组参数集
             else if (typeof(IEnumerable<IParameterCondition>).IsAssignableFrom(conditionType))
@@ -47,7 +47,7 @@ namespace Fly.Common.Linq
                 {
                     List<Expression> expressions = BuildExpressionList(conditions.Current, conditions.Current.GetType(), pe);
 
-                    Expression expression = BuildWhereAddExpression(expressions);
+                    Expression expression = BuildWhereAndExpression(expressions);
                     // A condition whose properties are all null yields no expression and is
                     // skipped, so it does not empty the Or.
                     if(expression != null)
@@ -133,7 +133,7 @@ namespace Fly.Common.Linq
             switch (logic)
             {
                 case LogicEnum.And:
-                    expressions.Add(BuildWhereAddExpression(values));
+                    expressions.Add(BuildWhereAndExpression(values));
                     break;
                 case LogicEnum.Or:
                     expressions.Add(BuildWhereOrExpression(values));
@@ -180,7 +180,7 @@ namespace Fly.Common.Linq
             return query;
         }
 
-        private static Expression BuildWhereAddExpression(List<Expression> expressions)
+        private static Expression BuildWhereAndExpression(List<Expression> expressions)
         {
             Expression whereExpression = null;
             foreach (var expression in expressions)
