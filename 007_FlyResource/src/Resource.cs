@@ -63,10 +63,9 @@ namespace Fly.Resource
             if (setting != null && setting.ResourceFile != null &&
                 !String.IsNullOrEmpty(setting.ResourceFile.File))
             {
-                String p = AppDomain.CurrentDomain.BaseDirectory;
                 // Leading backslashes are trimmed so the configured path joins onto the base
                 // directory, which ends with a separator.
-                ReadXml(p + setting.ResourceFile.File.TrimStart('\\'));
+                ReadXml(AppDomain.CurrentDomain.BaseDirectory + setting.ResourceFile.File.TrimStart('\\'));
             }
         }
 
