@@ -461,15 +461,15 @@ namespace Fly.Common.WorkFlow
                     var nodes = firstNode.NextId.Join(nodeList, nextInnerNode => nextInnerNode.Uid, nextNode => nextNode.Uid, (nextInnerNode, nextNode) => new { nextInnerNode, nextNode }).Where(a =>
                         a.nextNode.OperationAuthorization.Count(o => o.Authorizations.Count(f => f.Id == roleID) > 0) > 0);
 
-                    var rNode = nodes.Select(a => a.nextNode).FirstOrDefault();
-                    if (rNode != null)
+                    var creatorNode = nodes.Select(a => a.nextNode).FirstOrDefault();
+                    if (creatorNode != null)
                     {
                         return nodeList.ToList();
                     }
                 }
-                var nds = nodeList.Where(node => node.OperationAuthorization.Count(o => o.Authorizations.Count(a => a.Id == roleID) > 0) > 0);
+                var roleNodes = nodeList.Where(node => node.OperationAuthorization.Count(o => o.Authorizations.Count(a => a.Id == roleID) > 0) > 0);
 
-                return nds.ToList();
+                return roleNodes.ToList();
             }
             // Returns null when the flow is missing or an argument is empty; msg is set only for
             // the empty-argument cases.
@@ -723,8 +723,8 @@ namespace Fly.Common.WorkFlow
                 var nodes = firstNode.NextId.Join(nodeList, nextInnerNode => nextInnerNode.Uid, nextNode => nextNode.Uid, (nextInnerNode, nextNode) => new { nextInnerNode, nextNode }).Where(a =>
                     a.nextNode.OperationAuthorization.Count(o => o.Authorizations.Count(f => f.Id == roleID) > 0) > 0);
 
-                var rNode = nodes.Select(a => a.nextNode).FirstOrDefault();
-                if (rNode == null)
+                var creatorNode = nodes.Select(a => a.nextNode).FirstOrDefault();
+                if (creatorNode == null)
                 {
                     // Roles other than the creator do not see node 0.
                     nodeList = nodeList.Where(n => n.NodeId != 0).ToList();
@@ -887,10 +887,10 @@ namespace Fly.Common.WorkFlow
                     // For moving actions, the edge must carry the same OptType, and the target
                     // node must grant that OptType to roleId or manager. Type is not checked on
                     // this branch. The first match in NextId order wins.
-                    var temp = currentNode.NextId.Join(nodeList, nextN => nextN.Uid, nodes => nodes.Uid, (nextN, nodes) => new { nextN, nodes }).Where(a =>
+                    var matches = currentNode.NextId.Join(nodeList, nextN => nextN.Uid, nodes => nodes.Uid, (nextN, nodes) => new { nextN, nodes }).Where(a =>
                         (a.nextN.Opt == optType) && a.nodes.OperationAuthorization.Where(o => (o.Opt == optType) && (o.Authorizations.Where(
                                 f => f.Id == roleId || f.Id == manager)).Count() > 0).Count() > 0);
-                    return temp.Select(a => a.nodes).FirstOrDefault();
+                    return matches.Select(a => a.nodes).FirstOrDefault();
             }
             return null;
         }
@@ -1256,15 +1256,15 @@ namespace Fly.Common.WorkFlow
                     var nodes = firstNode.NextId.Join(nodeList, nextInnerNode => nextInnerNode.Uid, nextNode => nextNode.Uid, (nextInnerNode, nextNode) => new { nextInnerNode, nextNode }).Where(a =>
                         a.nextNode.OperationAuthorization.Count(o => o.Authorizations.Count(f => f.Id == roleID) > 0) > 0);
 
-                    var rNode = nodes.Select(a => a.nextNode).FirstOrDefault();
-                    if (rNode != null)
+                    var creatorNode = nodes.Select(a => a.nextNode).FirstOrDefault();
+                    if (creatorNode != null)
                     {
                         msg = "该角色是创建者";
                         return 1;
                     }
                 }
-                var nds = nodeList.Where(node => node.OperationAuthorization.Count(o => o.Authorizations.Count(a => a.Id == roleID) > 0) > 0);
-                if (!(nds.Count() > 0))
+                var roleNodes = nodeList.Where(node => node.OperationAuthorization.Count(o => o.Authorizations.Count(a => a.Id == roleID) > 0) > 0);
+                if (!(roleNodes.Count() > 0))
                 {
                     msg = "该角色不在流程内，可为查询者";
                     return 0;
