@@ -45,11 +45,11 @@ namespace Com.Telleno.CryptoRole
                 store = new Pkcs12Store(fSrc, keyPassword);
 
             string alias = null;
-            foreach (string temp in store.Aliases)
+            foreach (string name in store.Aliases)
             {
-                if (store.IsKeyEntry(temp))
+                if (store.IsKeyEntry(name))
                 {
-                    alias = temp;
+                    alias = name;
                 }
             }
 
@@ -63,9 +63,8 @@ namespace Com.Telleno.CryptoRole
 
                 //---------------------------------获得公钥信息-----------------------------
                 X509CertificateEntry cert = store.GetCertificate(alias);
-                X509Certificate _certificate = cert.Certificate;
+                this.certOfDecryptor = cert.Certificate;
                 //--------------------------------------------------------------------------
-                this.certOfDecryptor = _certificate;
             }
         }
 
@@ -87,13 +86,13 @@ namespace Com.Telleno.CryptoRole
 
                 // The entry whose issuer and serial number match the decryptor's certificate is
                 // used; with none, the last entry is tried and fails as a mismatch.
-                foreach (RecipientInformation temp in recipients.GetRecipients())
+                foreach (RecipientInformation candidate in recipients.GetRecipients())
                 {
-                    recipient = temp;
-                    if (temp.RecipientID.Match(certOfDecryptor)) break;
+                    recipient = candidate;
+                    if (candidate.RecipientID.Match(certOfDecryptor)) break;
                 }
                 if (null != recipient)
-                    return recipient.GetContent((keyOfDecryptor));
+                    return recipient.GetContent(keyOfDecryptor);
                 else
                 {
                     throw new CryptoException("未指定的接收者（解密证书）");

@@ -87,9 +87,7 @@ namespace Com.Telleno.CryptoRole
             CmsSigner cmsSigner = new CmsSigner(x509Cert2);
 
             signedCms.ComputeSignature(cmsSigner, true);
-            byte[] encoded = signedCms.Encode();
-
-            return encoded;
+            return signedCms.Encode();
         }
     }
 }
