@@ -259,18 +259,18 @@ namespace Com.Telleno.Cvm
                     // There is no wait after the last attempt.
                     if (i < n)
                     {
-                        int waitTimeInSecs = 0;
+                        int waitTimeInMillis = 0;
                         try
                         {
                             log.Info("(" + m_CaAlias + ")" + m_RetryPolicy[i] + "秒后会重新尝试下载。");
                             // Policy values are seconds and are turned into milliseconds for
                             // Sleep.
-                            waitTimeInSecs = m_RetryPolicy[i] * 1000;
-                            System.Threading.Thread.Sleep(waitTimeInSecs);
+                            waitTimeInMillis = m_RetryPolicy[i] * 1000;
+                            System.Threading.Thread.Sleep(waitTimeInMillis);
                         }
                         catch (Exception e)
                         {
-                            log.Warn("从" + url + "等待下载CRL时发生异常，等待" + waitTimeInSecs + "秒。异常:" + e.Message);
+                            log.Warn("从" + url + "等待下载CRL时发生异常，等待" + waitTimeInMillis + "秒。异常:" + e.Message);
                         }
                     }
                 }

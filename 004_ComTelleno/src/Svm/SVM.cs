@@ -29,12 +29,12 @@ namespace Com.Telleno.Svm
             SignerInformationStore signers = signedData.GetSignerInfos();
 
             
-            System.Collections.ICollection c = signers.GetSigners();
+            System.Collections.ICollection signerCollection = signers.GetSigners();
 
             SignerAndEncryptedDigest sed = new SignerAndEncryptedDigest();
 
 
-            foreach (SignerInformation signer in c)
+            foreach (SignerInformation signer in signerCollection)
             {
                 System.Collections.ICollection certCollection = certs.GetMatches(signer.SignerID);
                 System.Collections.IEnumerator enumCert = certCollection.GetEnumerator();
